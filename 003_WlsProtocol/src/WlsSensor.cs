@@ -71,6 +71,12 @@ namespace WlsProtocol
                                 dataReceiveThread.IsBackground = true;
                                 dataReceiveThread.Start();
                             }
+                            if (eventReceiveThread == null)
+                            {
+                                eventReceiveThread = new Thread(EventReceiveThreadFunction);
+                                eventReceiveThread.IsBackground = true;
+                                eventReceiveThread.Start();
+                            }
                         }
                     }
                 }
