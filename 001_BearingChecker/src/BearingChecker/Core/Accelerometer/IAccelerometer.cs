@@ -1,4 +1,4 @@
-using BearingChecker.Core.WlsCore.Measurement;
+using static BearingChecker.Core.WlsCore.Measurement;
 
 namespace BearingChecker.Core.Accelerometer
 {

@@ -2,10 +2,8 @@ using System;
 using BearingChecker.Core.Models;
 using BearingChecker.Core.Services;
 using MvvmCross.Platform;
-using BearingChecker.Core.Messengers;
 using MvvmCross.Plugins.Messenger;
 using BearingChecker.Core.WlsCore;
-using BearingChecker.Core.ViewModels.Measure;
 
 namespace BearingChecker.Core.Managers
 {

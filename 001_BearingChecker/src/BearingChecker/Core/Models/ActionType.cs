@@ -1,7 +1,7 @@
 using MvvmCross.Platform;
 using BearingChecker.Core.WlsCore;
 using WlsProtocol;
-using BearingChecker.Core.WlsCore.Measurement;
+using static BearingChecker.Core.WlsCore.Measurement;
 
 namespace BearingChecker.Core.Models
 {

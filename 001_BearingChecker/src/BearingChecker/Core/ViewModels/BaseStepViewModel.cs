@@ -82,7 +82,7 @@ namespace BearingChecker.Core.ViewModels
 				CloseVM ();
 		}
 
-		private void NextPressed()
+		protected virtual void NextPressed()
 		{
 			// Next advances to the last step (NumberOfStep - 1), then closes on the following
 			// press if allowed.

@@ -3,7 +3,7 @@ using MvvmCross.Core.ViewModels;
 using System.Collections.Generic;
 using BearingChecker.Core.Models;
 using System.Collections.ObjectModel;
-using BearingChecker.Core.WlsCore.Measurement;
+using static BearingChecker.Core.WlsCore.Measurement;
 using BearingChecker.Core.Services;
 using System.Threading.Tasks;
 using MvvmCross.Platform;
@@ -500,15 +500,15 @@ namespace BearingChecker.Core.ViewModels
 
 		private void RaiseMaximumAmplitudeChange(float minimum, float maximum)
 		{
-            // With no FFT axis the lower bound is fixed at 0.
-            if (DeviceManager.Instance.Device.Setting.FFTAxis == Axis.None)
+            // On a linear axis the lower bound is fixed at 0.
+            if (DeviceManager.Instance.Device.Setting.FFTAxis == FFTAxisType.FFTAxisLinear)
                 minimum = 0;
             else if (minimum == 0)
             {
                 // 0.01 mm/s <=> 0.0004 inch/s
                 minimum = 0.01f;
 
-                if (DeviceManager.Instance.Settings.Unit == MeasurementSettingsUnit.Imperial)
+                if (DeviceManager.Instance.Settings.Unit == UnitType.Imperial)
                     minimum *= 0.03937008f;
 
                 // Keeps the floor below the maximum for very low signals, at one hundredth of the
