@@ -1,0 +1,299 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using BearingChecker.Core;
+using BearingChecker.Core.Models;
+using BearingChecker.Core.ViewModels;
+using MvvmCross.Core.Navigation;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
+using Newtonsoft.Json;
+using Xunit;
+using static BearingChecker.Core.WlsCore.Measurement;
+
+namespace BearingChecker.Tests;
+
+// Issue 5: the view models, from the app start through the screens, on the test platform.
+[Collection("Core")]
+public class CoreViewModelTests : CoreTest
+{
+    private T Open<T>() where T : class, IMvxViewModel
+    {
+        Mvx.Resolve<IMvxNavigationService>().Navigate(typeof(T)).Wait();
+        return P.Presenter.Last<T>();
+    }
+
+    private MenuViewModel OpenMenu()
+    {
+        Open<MainContainerViewModel>().OpenMenuBurgerActionCommand.Execute();
+        return P.Presenter.Last<MenuViewModel>();
+    }
+
+    private static void Select(MenuViewModel pMenu, MenuIcon pIcon)
+        => pMenu.ItemSelectedCommand.Execute(pMenu.MenuItems.Single(i => i.Icon == pIcon));
+
+    private FFTViewModel OpenChart()
+    {
+        EnsureRecord();
+        int loaded = P.Dialogs.Count("HideLoadingOverlay");
+        var chart = Open<FFTViewModel>();
+        chart.ViewAppeared();
+        WaitFor(() => P.Dialogs.Count("HideLoadingOverlay") > loaded);
+        return chart;
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void AppStart_ShowsTheContainer_ThenMainAndOnboardingOnAFirstStart(bool pOnboardingSeen)
+    {
+        if (pOnboardingSeen)
+            P.Preferences.SetBooleanPreference(Constantes.PREF_ONBOARDING_VALUE, false);
+        Mvx.Resolve<IMvxAppStart>().Start();
+        var container = Assert.IsType<MainContainerViewModel>(Assert.Single(P.Presenter.Shown));
+
+        container.LaunchFirstFragment();
+        // Settings are loaded, then the connection is tried: nothing answers.
+        WaitFor(() => P.Dialogs.Has("ShowModalYesNo|Sensor not connected"));
+        var expected = new[] { typeof(MainContainerViewModel), typeof(MainViewModel), typeof(OnboardingViewModel) };
+        Assert.Equal(expected.Take(pOnboardingSeen ? 2 : 3), P.Presenter.Shown.Select(v => v.GetType()));
+    }
+
+    [Fact]
+    public void Onboarding_WalksEightSteps_AndKeepsDontShowAgainInverted()
+    {
+        var guide = Open<OnboardingViewModel>();
+        Assert.Equal("1 / 8", guide.Step);
+        Assert.True(guide.DontShowAgain);
+        for (int i = 0; i < 7; i++)
+            guide.NextActionCommand.Execute();
+        Assert.Equal("8 / 8", guide.Step);
+        guide.PreviousActionCommand.Execute();
+        Assert.Equal("7 / 8", guide.Step);
+
+        guide.DontShowAgain = false;
+        guide.ViewDisappearing();
+        Assert.True(P.Preferences.GetBooleanPreference(Constantes.PREF_ONBOARDING_VALUE));
+        Assert.Empty(P.Presenter.Closed);
+    }
+
+    [Theory]
+    [InlineData(false)] // Previous on the first step
+    [InlineData(true)] // Next on the last step
+    public void StepGuide_ClosesFromItsFirstAndLastSteps(bool pNext)
+    {
+        var guide = Open<OnboardingViewModel>();
+        guide.CurrentStep = pNext ? 7 : 0;
+        (pNext ? guide.NextActionCommand : guide.PreviousActionCommand).Execute();
+        Assert.Same(guide, Assert.Single(P.Presenter.Closed));
+    }
+
+    [Fact]
+    public void MainPlayAndRecord_StartAndStopTheMeasurement()
+    {
+        var main = Open<MainViewModel>();
+        main.PlayCommand.Execute();
+        Assert.True(main.IsPlayMeasurement);
+        P.Accelerometer.Send(25); // no sensor: 5 blocks from the phone
+        Assert.Equal(Device.LiveValues.VelocityValues[2], main.Informations[0].Z, 4);
+        Assert.True(main.Informations[0].Z > 7);
+        main.PlayCommand.Execute();
+        Assert.False(main.IsPlayMeasurement);
+        Assert.True(P.Accelerometer.Stopped);
+
+        main.RecordCommand.Execute();
+        Assert.Equal(BCMeasurementMode.Record, Device.MeasurementMode);
+        main.RecordCommand.Execute();
+        Assert.True(main.IsPlayMeasurement);
+    }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Chart_OpensFromMainAndMenuOnceARecordExists(bool pRecorded)
+    {
+        if (pRecorded)
+            EnsureRecord();
+        else
+            SetRecordAside();
+        var main = Open<MainViewModel>();
+        Assert.Equal(pRecorded ? Device.StoredRecordValues.VelocityAlarm.Max() : AlarmState.None, main.Ratings[0].State);
+        main.ChartCommand.Execute();
+        Assert.Equal(pRecorded ? 1 : 0, P.Presenter.Shown.OfType<FFTViewModel>().Count());
+
+        var menu = OpenMenu();
+        Assert.Equal(pRecorded, menu.MenuItems.Single(i => i.Icon == MenuIcon.Chart).IsEnabled);
+        Select(menu, MenuIcon.Chart);
+        Assert.Equal(pRecorded ? 2 : 0, P.Presenter.Shown.OfType<FFTViewModel>().Count());
+        Assert.Equal(pRecorded, P.Presenter.WasClosed(menu));
+    }
+
+    [Theory]
+    [InlineData(true, 1)]
+    [InlineData(false, 0)]
+    public void FailedConnection_OffersTheWifiSettings(bool pAnswer, int pOpened)
+    {
+        Open<MainViewModel>();
+        P.Dialogs.Answer = pAnswer;
+        Assert.False(Device.Connect());
+        Assert.True(P.Dialogs.Has("ShowModalYesNo|Sensor not connected"));
+        Assert.Equal(pOpened, P.Wifi.Opened);
+    }
+
+    [Theory]
+    [InlineData(MenuIcon.Home, typeof(MainViewModel))]
+    [InlineData(MenuIcon.Buy, typeof(BuyViewModel))]
+    [InlineData(MenuIcon.Settings, typeof(DeviceSettingViewModel))]
+    [InlineData(MenuIcon.About, typeof(InfoViewModel))]
+    public void MenuItem_ClosesTheMenu_AndOpensItsScreen(MenuIcon pIcon, Type pViewModel)
+    {
+        var menu = OpenMenu();
+        Select(menu, pIcon);
+        Assert.Same(menu, Assert.Single(P.Presenter.Closed));
+        Assert.IsType(pViewModel, P.Presenter.Shown.Last());
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void MenuScreenshot_TakesACapture_NamedThroughAPromptWhenPossible(bool pNamePossible)
+    {
+        P.Capture.NamePossible = pNamePossible;
+        var menu = OpenMenu();
+        Select(menu, MenuIcon.Screenshot);
+        Assert.Same(menu, Assert.Single(P.Presenter.Closed));
+        string name = Assert.Single(P.Capture.Taken);
+        Assert.Matches(@"^BearingChecker_\d{8}_\d{6}$", name);
+        Assert.Equal(pNamePossible, P.Dialogs.Has("ShowInputModal|Screenshot|" + name));
+    }
+
+    [Fact]
+    public void BearingSearch_FiltersTheCsv_AndChoosingKeepsTheReference()
+    {
+        Select(OpenMenu(), MenuIcon.Bearing);
+        var search = P.Presenter.Last<BearingRefSearchViewModel>();
+        WaitFor(() => search.Bearings.Count == 6);
+        search.SearchText = "620";
+        Assert.Equal(new[] { "6203", "6204", "6205", "6206", "6208" }, search.Bearings.Select(b => b.ShowableName));
+        search.SearchText = "6205";
+        search.SelectBearingCommand.Execute(Assert.Single(search.Bearings));
+
+        var detail = P.Presenter.Last<BearingRefDetailViewModel>();
+        Assert.Equal(3.585f, detail.Reference.BPFO);
+        Assert.True(P.Presenter.WasClosed(search));
+        detail.ChooseCommand.Execute();
+        Assert.Equal("6205", P.Preferences.GetStringPreference(Constantes.PREF_REFERENCE_NAME_VALUE));
+        Assert.IsType<MainViewModel>(P.Presenter.Shown.Last());
+    }
+
+    [Fact]
+    public async Task BearingCsv_SkipsTheHeaderAndMalformedRows()
+    {
+        P.Files.Resources["bearing_references.csv"] = "Reference;BPFI;BPFO;FTF;BSF\r\n6205;5.415;3.585;0.398;2.357\r\n;1;2;3;4\n6206;1;x;3;4\n6207;1;2;3\n\n7000;1;2;3;4";
+        var bearings = await BearingRefSearchViewModel.LoadBearingReferenceFromCSV();
+        Assert.Equal(new[] { "6205", "7000" }, bearings.Select(b => b.ShowableName));
+    }
+
+    [Fact]
+    public void DeviceSettings_AreSaved_AndApplied()
+    {
+        var main = Open<MainViewModel>();
+        var settings = Open<DeviceSettingViewModel>();
+        settings.Unit = UnitType.Imperial;
+        settings.IsHighPower = true;
+        settings.Speed = SpeedCategory.High;
+        settings.DefaultFactor = DefaultFactorType.EDF;
+
+        var saved = JsonConvert.DeserializeObject<BCDeviceSetting>(File.ReadAllText(P.Files.PathOf("json", "settings")));
+        Assert.Equal((UnitType.Imperial, PowerType.High, SpeedCategory.High, DefaultFactorType.EDF), (saved.Unit, saved.Power, saved.Speed, saved.DefaultFactor));
+        Assert.Equal("Velocity (inch/s)", main.Informations[0].Title);
+        main.PlayCommand.Execute();
+        var init = P.Accelerometer.Init;
+        Assert.Equal((PowerType.High, SpeedCategory.High, DefaultFactorType.EDF), (init.Power, init.Speed, init.DefaultFactor));
+    }
+
+    [Fact]
+    public void SensorScreen_ReadsTheSensor_AndItsUpdateGuideUploadsTheFirmware()
+    {
+        StartSensor("127.0.0.47");
+        string folder = StartFtp("127.0.0.47", true);
+        Select(OpenMenu(), MenuIcon.SensorInfo);
+        var sensor = P.Presenter.Last<SensorViewModel>();
+        WaitFor(() => sensor.Device.Status == BCDeviceStatus.Connected && sensor.Device.FirmwareVersion == "1.0.0");
+        Assert.Equal(3, sensor.Device.BatteryLevel);
+
+        sensor.UpdateCommand.Execute();
+        var update = P.Presenter.Last<UpdateViewModel>();
+        for (int i = 0; i < 3; i++)
+            update.NextActionCommand.Execute();
+        Assert.Equal("4 / 4", update.Step);
+        update.NextActionCommand.Execute();
+        WaitFor(() => P.Presenter.WasClosed(update));
+        Assert.True(P.Dialogs.Has("ShowModal|Update sent"));
+        Assert.True(File.Exists(Path.Combine(folder, Constantes.UPDATE_FILENAME + ".bin")));
+    }
+
+    [Fact]
+    public void UpdateGuide_WithoutAnFtpServer_ShowsTheFailure()
+    {
+        var update = Open<UpdateViewModel>();
+        update.CurrentStep = 3;
+        update.NextActionCommand.Execute();
+        WaitFor(() => P.Dialogs.Has("ShowModal|Update failed"));
+        Assert.False(P.Presenter.WasClosed(update));
+    }
+
+    [Fact]
+    public void AboutAndBuy_OpenTheirLinksInTheBrowser()
+    {
+        var info = Open<InfoViewModel>();
+        info.PrivacyPolicyCommand.Execute();
+        info.WarrantyRegistrationCommand.Execute();
+        info.VideoCommand.Execute();
+        Open<BuyViewModel>().WhereToBuyCommand.Execute();
+        var urls = new[] { Constantes.PRIVATE_POLICY_URL, Constantes.WARRANTY_REGISTRATION_URL, Constantes.YOUTUBE_VIDEO_LINK, Constantes.WHERE_TO_BUY_URL };
+        Assert.Equal(urls.Select(u => "ShowWebBrowser|" + u), P.Dialogs.Calls);
+    }
+
+    [Fact]
+    public void ChartTaps_PlaceATemporaryCursor_ThatTheNextTapMoves()
+    {
+        var chart = OpenChart();
+        Assert.Equal(Device.SpectrumValues.Length, chart.Points.Count);
+        chart.DidSelectSignalPoint.Execute(160); // bins of 0.625 Hz: the 100 Hz tone
+        Assert.Equal(100f, Assert.Single(chart.Cursors).Frequency);
+        Assert.Equal(string.Format(CultureInfo.InvariantCulture, "100 Hz, {0:0.##} mm/s - Z", (double)Device.SpectrumValues[160]), chart.TempLegendLabel);
+        Assert.Equal("", chart.RPMAndHzLegendLabel);
+
+        chart.DidSelectSignalPoint.Execute(40);
+        Assert.Equal(25f, Assert.Single(chart.Cursors).Frequency);
+        chart.ShowLegendCommand.Execute();
+        Assert.False(chart.HiddenLegend);
+    }
+
+    [Fact]
+    public void ChartRpm_KeepsTheSpeed_AndAddsTheReferenceFaultFrequencies()
+    {
+        P.Preferences.SetStringPreference(Constantes.PREF_REFERENCE_NAME_VALUE, "6205");
+        var chart = OpenChart();
+        chart.DidSelectSignalPoint.Execute(40);
+        chart.RPMCommand.Execute();
+        WaitFor(() => chart.BearingFrequencies.Count == 4);
+
+        // 6205 at 25 Hz: BPFI 5.415, BPFO 3.585, FTF 0.398 and BSF 2.357 times 25 Hz, in that order.
+        Assert.Equal(1500, P.Preferences.GetIntPreference(Constantes.PREF_RPM_VALUE));
+        Assert.Equal(new double[] { 135375, 89625, 9950, 58925 }, chart.BearingFrequencies.Select(f => Math.Round(f.Frequency * 1000.0)));
+        Assert.Matches(@"^FTF = 9\.95 Hz, 2xBSF = 58\.9\d Hz$", chart.BearingFrequencyLegend1);
+        Assert.Matches(@"^BPFO = 89\.6\d Hz, BPFI = 135\.3\d Hz$", chart.BearingFrequencyLegend2);
+        Assert.Equal("1500 RPM - 25 Hz", chart.RPMAndHzLegendLabel);
+        chart.DidSelectSignalPoint.Execute(160);
+        Assert.Equal(new[] { 25f, 100f }, chart.Cursors.Select(c => c.Frequency));
+
+        // A later chart restores the speed cursor and its frequencies.
+        var next = OpenChart();
+        Assert.Equal(25f, Assert.Single(next.Cursors).Frequency);
+        Assert.Equal(4, next.BearingFrequencies.Count);
+    }
+}
