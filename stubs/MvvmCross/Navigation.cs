@@ -87,6 +87,7 @@ namespace MvvmCross.Core.Platform
             Mvx.RegisterSingleton<Navigation.IMvxNavigationService>(new Navigation.MvxNavigationService());
             var converters = new MvxValueConverterRegistry();
             Mvx.RegisterSingleton<IMvxValueConverterLookup>(converters);
+            Mvx.RegisterSingleton<IMvxValueConverterRegistry>(converters);
             FillValueConverters(converters);
             foreach (var type in GetType().Assembly.GetTypes().Where(t => typeof(IMvxBootstrapAction).IsAssignableFrom(t) && !t.IsAbstract))
                 ((IMvxBootstrapAction)Activator.CreateInstance(type)).Run();

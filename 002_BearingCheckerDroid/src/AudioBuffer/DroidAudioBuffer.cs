@@ -67,7 +67,7 @@ namespace BearingChecker.Droid.AudioBuffer
                        {
                             // The blocking write paces the loop to the track's playback rate.
                             await _track.WriteAsync(buffer, 0, buffer.Length, WriteMode.Blocking);
-                            RaiseOnAudioStateChanged(AudioState.Playing);
+                            RaiseOnAudioStateChanged(AudioState.Play);
                        }, _cancelTokenSrc.Token);
                     }
                 }
@@ -83,7 +83,7 @@ namespace BearingChecker.Droid.AudioBuffer
         public void Configure(uint rate, double duration)
         {
             // Float PCM output needs API 21 or later; on older systems no track is created and
-            // Play reports Unavailable.
+            // Play reports Stop.
             if ((int)Build.VERSION.SdkInt >= 21)
             {
                 var minBufferSize = AudioTrack.GetMinBufferSize((int)rate, ChannelOut.Stereo, Encoding.PcmFloat);
@@ -99,7 +99,7 @@ namespace BearingChecker.Droid.AudioBuffer
         {
             if (!IsReady)
             {
-                RaiseOnAudioStateChanged(AudioState.Unavailable);
+                RaiseOnAudioStateChanged(AudioState.Stop);
                 return;
             }
 
@@ -121,7 +121,7 @@ namespace BearingChecker.Droid.AudioBuffer
                 // Queued audio is discarded on pause, so resuming starts from newly added buffers.
                 _queueBuffer.Clear();
 
-                RaiseOnAudioStateChanged(AudioState.Paused);
+                RaiseOnAudioStateChanged(AudioState.Pause);
             }
         }
 
@@ -135,7 +135,7 @@ namespace BearingChecker.Droid.AudioBuffer
                 _queueBuffer.Clear();
                 _cancelTokenSrc?.Cancel();
 
-                RaiseOnAudioStateChanged(AudioState.Unavailable);
+                RaiseOnAudioStateChanged(AudioState.Stop);
             }
         }
 
@@ -143,7 +143,7 @@ namespace BearingChecker.Droid.AudioBuffer
         {
             if(OnAudioStateChanged != null)
             {
-                var state = IsPlaying ? AudioState.Playing : AudioState.Unavailable;
+                var state = IsPlaying ? AudioState.Play : AudioState.Stop;
                 OnAudioStateChanged.Invoke(this, new AudioBufferDataArgs(state));
             }
         }

@@ -12,7 +12,7 @@ namespace BearingChecker.Droid.ValueConverters
     public class DroidDeviceStatusValueConverter : MvxValueConverter<BCDeviceStatus, Bitmap>
     {
         /// <summary>
-        /// Only a detected device shows the active picture; every other status shows the disabled
+        /// Only a connected device shows the active picture; every other status shows the disabled
         /// one.
         /// </summary>
         protected override Bitmap Convert(BCDeviceStatus value, Type targetType, object parameter, CultureInfo culture)
@@ -21,12 +21,12 @@ namespace BearingChecker.Droid.ValueConverters
             string ressName = "";
             switch (value)
             {
-                case BCDeviceStatus.BCDeviceStatusDetect:
+                case BCDeviceStatus.Connected:
                     ressName = "wls_detection";
                     break;
-                case BCDeviceStatus.BCDeviceStatusNotDetected:
-                case BCDeviceStatus.BCDeviceStatusUnknown:
-                case BCDeviceStatus.BCDeviceStatusScanning:
+                case BCDeviceStatus.Connecting:
+                case BCDeviceStatus.Disconnecting:
+                case BCDeviceStatus.Disconnected:
                     ressName = "wls_detection_disable";
                     break;
                 default:

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using BearingChecker.Core.Models;
-using BearingChecker.Core.WlsCore.Measurement;
+using static BearingChecker.Core.WlsCore.Measurement;
 using BearingChecker.Droid.Utils;
 using MvvmCross.Platform.Converters;
 
@@ -26,11 +26,11 @@ namespace BearingChecker.Droid.ValueConverters
         {
             switch (value)
             {
-                case AlarmState.Green:
+                case AlarmState.Good:
                     return ColorUtils.BCColorToDroidColor(DroidConstantes.GREEN_COLOR);
-                case AlarmState.Yellow:
+                case AlarmState.Medium:
                     return ColorUtils.BCColorToDroidColor(DroidConstantes.YELLOW_COLOR);
-                case AlarmState.Red:
+                case AlarmState.Alert:
                     return ColorUtils.BCColorToDroidColor(DroidConstantes.RED_COLOR);
                 default:
                     return ColorUtils.BCColorToDroidColor(DroidConstantes.DISABLE_COLOR, (byte)0);

@@ -16,21 +16,21 @@ namespace BearingChecker.Droid.ValueConverters
         {
             switch (value)
             {
-                case MenuIcon.MENU_BLE:
+                case MenuIcon.SensorInfo:
                     return Resource.Drawable.menu_antenna;
-                case MenuIcon.MENU_ROAD:
+                case MenuIcon.Bearing:
                     return Resource.Drawable.menu_bearing;
-                case MenuIcon.MENU_INSTALLATION:
+                case MenuIcon.Home:
                     return Resource.Drawable.menu_installation;
-                case MenuIcon.MENU_FILE_EXPLORER:
+                case MenuIcon.Screenshot:
                     return Resource.Drawable.menu_file_explorer;
-                case MenuIcon.MENU_HISTORIC:
+                case MenuIcon.Chart:
                     return Resource.Drawable.menu_historic;
-                case MenuIcon.MENU_SETTINGS:
+                case MenuIcon.Settings:
                     return Resource.Drawable.menu_settings;
-                case MenuIcon.MENU_UPDATE:
+                case MenuIcon.Buy:
                     return Resource.Drawable.menu_update;
-                case MenuIcon.MENU_HELP:
+                case MenuIcon.About:
                     return Resource.Drawable.menu_help;
                 default:
                     return Resource.Drawable.menu_antenna;

@@ -1,6 +1,6 @@
 using System;
 using Android.Graphics;
-using BearingChecker.Core.WlsCore.Measurement;
+using static BearingChecker.Core.WlsCore.Measurement;
 using MvvmCross.Platform.Converters;
 
 namespace BearingChecker.Droid.ValueConverters
@@ -12,7 +12,7 @@ namespace BearingChecker.Droid.ValueConverters
     {
         protected override Color Convert(AlarmState value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            if (value == AlarmState.Green || value == AlarmState.Yellow || value == AlarmState.Red)
+            if (value == AlarmState.Good || value == AlarmState.Medium || value == AlarmState.Alert)
             {
                 return Color.White;
             }

@@ -3,11 +3,11 @@ using Android.Views;
 using Android.Widget;
 using BearingChecker.Core.Models;
 using BearingChecker.Core.ViewModels;
-using BearingChecker.Core.WlsCore.Measurement;
-using BearingChecker.Core.WlsCore.Signal;
+using static BearingChecker.Core.WlsCore.Measurement;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Droid.BindingContext;
 using MvvmCross.Droid.Support.V4;
+using MvvmCross.Droid.Views.Attributes;
 using System;
 
 namespace BearingChecker.Droid.Views
@@ -15,6 +15,7 @@ namespace BearingChecker.Droid.Views
     /// <summary>
     /// Fragment for device settings: unit system, machine power class and demagnetizing mode.
     /// </summary>
+    [MvxFragmentPresentation(typeof(MainContainerViewModel), Resource.Id.content_frame, true)]
     public class DeviceSettingView : MvxFragment<DeviceSettingViewModel>
     {
         private ToggleButton offButton;
@@ -68,9 +69,9 @@ namespace BearingChecker.Droid.Views
                 {
                     button.Toggle();
                 }
-                // Each degaussing button sets exactly one DefaultFactorType value: Off, Auto or
-                // ED3000.
-                ViewModel.DefaultFactor = DefaultFactorType.Off;
+                // Each degaussing button sets exactly one DefaultFactorType value: None, Standard or
+                // EDF.
+                ViewModel.DefaultFactor = DefaultFactorType.None;
             };
             onButton = view.FindViewById<ToggleButton>(Resource.Id.deg_on_button);
             onButton.Click += (sender, e) =>
@@ -80,7 +81,7 @@ namespace BearingChecker.Droid.Views
                 {
                     button.Toggle();
                 }
-                ViewModel.DefaultFactor = DefaultFactorType.Auto;
+                ViewModel.DefaultFactor = DefaultFactorType.Standard;
             };
             edButton = view.FindViewById<ToggleButton>(Resource.Id.deg_ed_button);
             edButton.Click += (sender, e) =>
@@ -90,7 +91,7 @@ namespace BearingChecker.Droid.Views
                 {
                     button.Toggle();
                 }
-                ViewModel.DefaultFactor = DefaultFactorType.ED3000;
+                ViewModel.DefaultFactor = DefaultFactorType.EDF;
             };
 
             // Run once at creation so the captions match the stored unit before any click.

@@ -20,9 +20,9 @@ using MvvmCross.Platform;
 namespace BearingChecker.Droid.Views
 {
     /// <summary>
-    /// Shown inside the container_content of the main container.
+    /// Shown inside the content_frame of the main container.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainContainerViewModel), Resource.Id.container_content, true)]
+    [MvxFragmentPresentation(typeof(MainContainerViewModel), Resource.Id.content_frame, true)]
     public class FFTView : MvxFragment<FFTViewModel>
     {
         /// <summary>
@@ -169,12 +169,12 @@ namespace BearingChecker.Droid.Views
         /// </summary>
         private void ConstructSecondaryAxis(FFTAxisType type, double pMinValue = 0, double pMaxValue = 100)
         {
-            if (type == FFTAxisType.Liner)
+            if (type == FFTAxisType.FFTAxisLinear)
             {
                 var pAxisAmplitude = new NumericalAxis();
                 pAxisAmplitude.Minimum = pMinValue;
                 pAxisAmplitude.Maximum = pMaxValue;
-                pAxisAmplitude.Title.Text = UnitUtils.GetUnit(UnitsType.Amplitude, DeviceManager.Instance.Device.Setting);
+                pAxisAmplitude.Title.Text = UnitUtils.GetUnit(UnitsType.FTTDisplay, DeviceManager.Instance.Device.Setting);
                 _chart.SecondaryAxis = pAxisAmplitude;
             }
             else
@@ -185,7 +185,7 @@ namespace BearingChecker.Droid.Views
                 pAxisAmplitude.Minimum = (pMinValue == 0) ? 1 : pMinValue;
                 pAxisAmplitude.Maximum = pMaxValue;
                 pAxisAmplitude.Interval = 0.2;
-                pAxisAmplitude.Title.Text = UnitUtils.GetUnit(UnitsType.Amplitude, DeviceManager.Instance.Device.Setting);
+                pAxisAmplitude.Title.Text = UnitUtils.GetUnit(UnitsType.FTTDisplay, DeviceManager.Instance.Device.Setting);
                 _chart.SecondaryAxis = pAxisAmplitude;
             }
             _chart.SecondaryAxis.LabelStyle.LabelFormat = "0.00##";
@@ -213,7 +213,7 @@ namespace BearingChecker.Droid.Views
 
                     // The temporary cursor is the single cursor once the first has been placed, or
                     // the second in the list; it is drawn dashed.
-                    var isTempCursor = (VM.HasPointedFirstCursor && cursors.Count == 1) || index == 1;
+                    var isTempCursor = (VM._hasPointedFirstCursor && cursors.Count == 1) || index == 1;
                     if (isTempCursor)
                     {
                         lineAnnotation.StrokeColor = ColorUtils.BCColorToDroidColor(FFTViewModel.CURSOR_TEMP_COLOR);
@@ -268,7 +268,7 @@ namespace BearingChecker.Droid.Views
                 _minAxisValue = e.Minimum;
                 ConstructSecondaryAxis(DeviceManager.Instance.Device.Setting.FFTAxis,_minAxisValue,_upperPoint);
 
-                if (DeviceManager.Instance.Device.Setting.FFTAxis == FFTAxisType.Logarithmic)
+                if (DeviceManager.Instance.Device.Setting.FFTAxis == FFTAxisType.FFTAxisLogarithmic)
                 {
                     // On a log axis the frequency axis is placed at the new minimum instead of at
                     // 0.

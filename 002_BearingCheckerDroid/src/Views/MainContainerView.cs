@@ -36,7 +36,7 @@ namespace BearingChecker.Droid.Views
         private bool _isMainFragment;
         private bool _isWhiteTint;
         private bool _audioEnable;
-        private AudioState _audioState = AudioState.Unavailable;
+        private AudioState _audioState = AudioState.Stop;
 
         #region Properties
 
@@ -134,14 +134,14 @@ namespace BearingChecker.Droid.Views
             {
                 if (DeviceManager.Instance.Device != null)
                 {
-                    if (DeviceManager.Instance.Device.Status == BCDeviceStatus.OnMeasurement)
+                    if (DeviceManager.Instance.Device.Mode == BCDeviceMode.Measurement)
                     {
-                        Log.Info("DD", $"Reconstruct icons , audio playing : {_audioState == AudioState.Playing}");
+                        Log.Info("DD", $"Reconstruct icons , audio playing : {_audioState == AudioState.Play}");
 
                         var actionBarRightButton = menu.FindItem(Resource.Id.ActionBar_RightItem);
                         // The icon shows the action a tap would take: pause while audio plays,
                         // play otherwise.
-                        int iconId = _audioState == AudioState.Playing ? Resource.Drawable.ic_play : Resource.Drawable.ic_pause;
+                        int iconId = _audioState == AudioState.Play ? Resource.Drawable.ic_play : Resource.Drawable.ic_pause;
                         var iconPlay = ContextCompat.GetDrawable(global::Android.App.Application.Context, iconId);
                         iconPlay = DrawableCompat.Wrap(iconPlay);
                         DrawableCompat.SetTint(iconPlay, _isWhiteTint ? Color.White : Color.Black);

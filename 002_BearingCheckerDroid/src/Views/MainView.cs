@@ -9,7 +9,6 @@ using BearingChecker.Core.Contracts;
 using MvvmCross.Droid.Views.Attributes;
 using MvvmCross.Platform;
 using BearingChecker.Core.Services;
-using static Java.Util.Jar.Attributes;
 using Android.Support.V7.Widget;
 using MvvmCross.Droid.Support.V7.RecyclerView;
 using BearingChecker.Core.Profile;
@@ -78,7 +77,7 @@ namespace BearingChecker.Droid.Views
                 _isPlayMeasurement = value;
                 // Single recording mode always shows the pause icon, even when live measuring is
                 // off, so the icon depends on both flags.
-                if (_isPlayMeasurement || MeasurementMode == BCMeasurementMode.MeasurementModalSingle)
+                if (_isPlayMeasurement || MeasurementMode == BCMeasurementMode.Record)
                 {
                     imageResourceId = Resource.Drawable.pause;
                 }
@@ -105,7 +104,7 @@ namespace BearingChecker.Droid.Views
                 _measurementMode = value;
                 // Single mode swaps the record icon for a back icon and shows the single-measure
                 // panel in place of the indicators, so the two views are never visible together.
-                if (value == BCMeasurementMode.MeasurementModalSingle)
+                if (value == BCMeasurementMode.Record)
                 {
                     imageResourceId = Resource.Drawable.back;
                     translationValue = true;

@@ -11,7 +11,7 @@ namespace BearingChecker.Droid.Views
     /// <summary>
     /// Sensor screen, shown in the main container.
     /// </summary>
-    [MvxFragmentPresentation(typeof(MainContainerViewModel), Resource.Id.container_content, true)]
+    [MvxFragmentPresentation(typeof(MainContainerViewModel), Resource.Id.content_frame, true)]
     public class SensorView : MvxFragment<SensorViewModel>
     {
         public override void OnCreate(Bundle savedInstanceState)

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using BearingChecker.Core.WlsCore.Measurement;
+using static BearingChecker.Core.WlsCore.Measurement;
 using MvvmCross.Platform.Converters;
 
 namespace BearingChecker.Droid.ValueConverters.Settings
@@ -15,13 +15,13 @@ namespace BearingChecker.Droid.ValueConverters.Settings
         {
             if ((long)parameter == 0)
             {
-                return value == SpeedCategory.speedCategoryHigh;
+                return value == SpeedCategory.High;
             }
             if ((long)parameter == 1)
             {
-                return value == SpeedCategory.speedCategoryMedium;
+                return value == SpeedCategory.Medium;
             }
-            return value == SpeedCategory.speedCategoryLow;
+            return value == SpeedCategory.Low;
         }
 
         /// <summary>
@@ -32,13 +32,13 @@ namespace BearingChecker.Droid.ValueConverters.Settings
         {
             if ((long)parameter == 0)
             {
-                return value ? SpeedCategory.speedCategoryHigh : SpeedCategory.speedCategoryMedium;
+                return value ? SpeedCategory.High : SpeedCategory.Medium;
             }
             if ((long)parameter == 1)
             {
-                return value ? SpeedCategory.speedCategoryMedium : SpeedCategory.speedCategoryHigh;
+                return value ? SpeedCategory.Medium : SpeedCategory.High;
             }
-            return value ? SpeedCategory.speedCategoryLow : SpeedCategory.speedCategoryHigh;
+            return value ? SpeedCategory.Low : SpeedCategory.High;
         }
     }
 }

@@ -22,11 +22,13 @@ namespace BearingChecker.Core.ViewModels
 		private readonly BCInformation _displacement = new BCInformation();
 		private readonly BCInformation _bearingDefect = new BCInformation();
 		private bool _subscribed;
+		private BCDeviceStatus _seenStatus;
 
 		public MainViewModel()
 		{
 			Informations = new List<BCInformation> { _velocity, _acceleration, _displacement, _bearingDefect };
 			_hideLoadingRecordValues = true;
+			_seenStatus = Device.Status;
 			UpdateUnits();
 			UpdateRatings();
 		}
@@ -126,6 +128,7 @@ namespace BearingChecker.Core.ViewModels
 		{
 			base.ViewAppeared();
 			Subscribe();
+			OfferWifiSettingsIfDisconnected();
 			UpdateUnits();
 			UpdateRatings();
 			RaisePropertyChanged(() => IsPlayMeasurement);
@@ -167,7 +170,16 @@ namespace BearingChecker.Core.ViewModels
 		private void Device_StatusChanged(object sender, BCDeviceStatusEventArgs e)
 		{
 			RaisePropertyChanged(() => CanRecord);
-			if (e.NewStatus == BCDeviceStatus.Disconnected)
+			OfferWifiSettingsIfDisconnected();
+		}
+
+		/// <summary>
+		/// Once per loss of the sensor, also when it was lost while the screen was hidden.
+		/// </summary>
+		private void OfferWifiSettingsIfDisconnected()
+		{
+			var status = Device.Status;
+			if (status == BCDeviceStatus.Disconnected && _seenStatus != BCDeviceStatus.Disconnected)
 			{
 				Mvx.Resolve<IDialogService>().ShowModalYesNo(answer =>
 				{
@@ -175,6 +187,7 @@ namespace BearingChecker.Core.ViewModels
 						Mvx.Resolve<IWifiService>().OpenWiFiSettings();
 				}, "Sensor not connected", "Open the Wi-Fi settings to join the sensor's network?");
 			}
+			_seenStatus = status;
 		}
 
 		private void Device_MeasurementModeChanged(object sender, BearingCheckerMeasurementModeArgs e)

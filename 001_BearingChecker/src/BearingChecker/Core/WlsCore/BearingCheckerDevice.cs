@@ -49,9 +49,11 @@ namespace BearingChecker.Core.WlsCore
         private int _recordBlockCount;
         #endregion
 
+        /// <summary>
+        /// The status reads Connecting until the first connection ends.
+        /// </summary>
         public BearingCheckerDevice()
         {
-            _status = BCDeviceStatus.Disconnected;
             _measurementMode = BCMeasurementMode.None;
             Setting = new BCDeviceSetting();
         }
@@ -235,6 +237,8 @@ namespace BearingChecker.Core.WlsCore
                         StartMeasurementError?.Invoke(this);
                         return;
                     }
+                    // The sensor measures once it accepts the command; its event follows later.
+                    Mode = BCDeviceMode.Measurement;
                 }
                 else
                 {
@@ -265,9 +269,12 @@ namespace BearingChecker.Core.WlsCore
                 _accelerometerUsed = false;
                 Mvx.Resolve<IAccelerometer>().StopAccelerometer();
             }
-            else if (wasMeasuring && !_sensor.StopMeasurement())
+            else if (wasMeasuring)
             {
-                ConnectionLost();
+                if (_sensor.StopMeasurement())
+                    Mode = BCDeviceMode.Ready;
+                else
+                    ConnectionLost();
             }
             if (pResetMode)
                 MeasurementMode = BCMeasurementMode.None;
