@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using Android.Text;
 using Android.Widget;
 using BearingChecker.Core.Services;
@@ -33,10 +34,12 @@ namespace BearingChecker.Droid.Services
             set { _topActivity = value; }
         }
 
+        /// <summary>
+        /// Queued on the main looper, so an activity closed just before is seen as closing.
+        /// </summary>
         private void OnUiThread(Action<Activity> pAction)
         {
-            var activity = TopActivity;
-            activity.RunOnUiThread(() => pAction(activity));
+            new Handler(Looper.MainLooper).Post(() => pAction(TopActivity));
         }
 
         public void ShowModal(string pTitle, string pMessage = "")

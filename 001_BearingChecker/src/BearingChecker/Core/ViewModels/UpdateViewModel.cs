@@ -36,8 +36,8 @@ namespace BearingChecker.Core.ViewModels
 				dialog.HideLoadingMessage();
 				if (response == FTPTransferResponse.Done)
 				{
-					dialog.ShowModal("Update sent", "The sensor installs the new firmware when it restarts.");
 					Close(this);
+					dialog.ShowModal("Update sent", "The sensor installs the new firmware when it restarts.");
 				}
 				else
 				{
