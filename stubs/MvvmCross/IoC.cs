@@ -40,15 +40,10 @@ namespace MvvmCross.Platform
             Register(typeof(TInterface), () => lazy.Value);
         }
 
-        public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
-            => Register(typeof(TInterface), () => IocConstruct(typeof(TType)));
-
         internal static void Register(Type type, Func<object> factory)
         {
             lock (_lock) _factories[type] = factory;
         }
-
-        public static T IocConstruct<T>() where T : class => (T)IocConstruct(typeof(T));
 
         /// <summary>
         /// Builds the type with its public constructor of most parameters, each resolved from the container.

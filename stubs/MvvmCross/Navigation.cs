@@ -93,23 +93,19 @@ namespace MvvmCross.Core.Platform
                 ((IMvxBootstrapAction)Activator.CreateInstance(type)).Run();
             InitializeFirstChance();
             CreateApp().Initialize();
-            InitializeLastChance();
         }
 
         protected virtual void InitializePlatformServices() { }
         protected abstract IMvxApplication CreateApp();
         protected abstract IMvxViewPresenter CreateViewPresenter();
         protected virtual void InitializeFirstChance() { }
-        protected virtual void InitializeLastChance() { }
-
-        protected virtual IEnumerable<Assembly> ValueConverterAssemblies => new[] { GetType().Assembly };
 
         /// <summary>
-        /// Each converter of the assemblies is registered under its name less "ValueConverter" or "Converter".
+        /// Each converter of the setup's assembly is registered under its name less "ValueConverter" or "Converter".
         /// </summary>
         protected virtual void FillValueConverters(IMvxValueConverterRegistry registry)
         {
-            foreach (var type in ValueConverterAssemblies.SelectMany(a => a.GetTypes())
+            foreach (var type in GetType().Assembly.GetTypes()
                          .Where(t => typeof(IMvxValueConverter).IsAssignableFrom(t) && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null))
             {
                 var name = type.Name.EndsWith("ValueConverter") ? type.Name.Substring(0, type.Name.Length - 14)

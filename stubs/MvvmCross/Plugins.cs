@@ -1,9 +1,6 @@
 // Stand-in for MvvmCross 5's plugin bootstrap (MvvmCross.Platform.Plugins) and the messenger
-// plugin (MvvmCross.Plugins.Messenger): a hub that delivers each published message to its subscribers.
+// plugin's message base and loader (MvvmCross.Plugins.Messenger).
 using System;
-using System.Collections.Generic;
-using System.Linq;
-using MvvmCross.Platform;
 using MvvmCross.Platform.Plugins;
 
 namespace MvvmCross.Platform.Plugins
@@ -36,46 +33,13 @@ namespace MvvmCross.Plugins.Messenger
         public object Sender { get; }
     }
 
-    public sealed class MvxSubscriptionToken : IDisposable
-    {
-        private readonly Action _unsubscribe;
-
-        internal MvxSubscriptionToken(Action unsubscribe)
-        {
-            _unsubscribe = unsubscribe;
-        }
-
-        public void Dispose() => _unsubscribe();
-    }
-
-    public interface IMvxMessenger
-    {
-        MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction) where TMessage : MvxMessage;
-        void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
-    }
-
-    public class MvxMessengerHub : IMvxMessenger
-    {
-        private readonly List<KeyValuePair<Type, Action<MvxMessage>>> _subscriptions = new List<KeyValuePair<Type, Action<MvxMessage>>>();
-
-        public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction) where TMessage : MvxMessage
-        {
-            var subscription = new KeyValuePair<Type, Action<MvxMessage>>(typeof(TMessage), m => deliveryAction((TMessage)m));
-            lock (_subscriptions) _subscriptions.Add(subscription);
-            return new MvxSubscriptionToken(() => { lock (_subscriptions) _subscriptions.Remove(subscription); });
-        }
-
-        public void Publish<TMessage>(TMessage message) where TMessage : MvxMessage
-        {
-            List<KeyValuePair<Type, Action<MvxMessage>>> targets;
-            lock (_subscriptions) targets = _subscriptions.Where(s => s.Key.IsInstanceOfType(message)).ToList();
-            foreach (var target in targets)
-                target.Value(message);
-        }
-    }
-
     public class PluginLoader : IMvxPluginLoader
     {
-        public void EnsureLoaded() => Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
+        /// <summary>
+        /// No view model asks for the messenger itself, so there is nothing to register.
+        /// </summary>
+        public void EnsureLoaded()
+        {
+        }
     }
 }

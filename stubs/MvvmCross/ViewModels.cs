@@ -92,27 +92,19 @@ namespace MvvmCross.Core.ViewModels
     public class MvxCommand : IMvxCommand
     {
         private readonly Action _execute;
-        private readonly Func<bool> _canExecute;
 
-        public MvxCommand(Action execute, Func<bool> canExecute = null)
+        public MvxCommand(Action execute)
         {
             _execute = execute;
-            _canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged { add { } remove { } }
 
-        public bool CanExecute(object parameter) => _canExecute == null || _canExecute();
+        public bool CanExecute(object parameter) => true;
 
         public void Execute(object parameter) => Execute();
 
-        public void Execute()
-        {
-            if (CanExecute(null))
-                _execute();
-        }
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        public void Execute() => _execute();
     }
 
     /// <summary>
