@@ -9,7 +9,6 @@ using BearingChecker.Droid.AudioBuffer;
 using BearingChecker.Droid.Classes;
 using BearingChecker.Droid.FileManagement;
 using BearingChecker.Droid.Profile;
-using BearingChecker.Droid.Services;
 using MvvmCross.Binding.Bindings.Target.Construction;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Support.V7.AppCompat;

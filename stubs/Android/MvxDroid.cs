@@ -87,7 +87,10 @@ namespace MvvmCross.Droid.Views
         }
     }
 
-    public class MvxActivity : Activity, IMvxAndroidView, IMvxBindingContextOwner, IMvxLayoutInflaterHolder
+    /// <summary>
+    /// Derives from the support library's activity, so that MvxAppCompatActivity is this activity as it is.
+    /// </summary>
+    public class MvxActivity : Android.Support.V7.App.AppCompatActivity, IMvxAndroidView, IMvxBindingContextOwner, IMvxLayoutInflaterHolder
     {
         private IMvxViewModel _viewModel;
 
@@ -304,54 +307,8 @@ namespace MvvmCross.Droid.Support.V4
 
 namespace MvvmCross.Droid.Support.V7.AppCompat
 {
-    using Android.Support.V7.App;
-
-    public class MvxAppCompatActivity : AppCompatActivity, IMvxAndroidView, IMvxBindingContextOwner, IMvxLayoutInflaterHolder
+    public class MvxAppCompatActivity : MvxActivity
     {
-        private IMvxViewModel _viewModel;
-
-        public MvxAppCompatActivity() { BindingContext = new MvxAndroidBindingContext(this, this); }
-
-        public IMvxBindingContext BindingContext { get; set; }
-
-        public IMvxViewModel ViewModel
-        {
-            get => _viewModel;
-            set
-            {
-                _viewModel = value;
-                BindingContext.DataContext = value;
-                OnViewModelSet();
-            }
-        }
-
-        protected virtual void OnViewModelSet() { }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-            ViewModel = MvxActivityHelper.ViewModelFor(this);
-        }
-
-        public override void SetContentView(int layoutResID) => SetContentView(((IMvxAndroidBindingContext)BindingContext).BindingInflate(layoutResID, null));
-
-        protected override void OnResume()
-        {
-            base.OnResume();
-            ViewModel?.ViewAppeared();
-        }
-
-        protected override void OnPause()
-        {
-            base.OnPause();
-            ViewModel?.ViewDisappearing();
-        }
-
-        protected override void OnDestroy()
-        {
-            base.OnDestroy();
-            BindingContext.ClearAllBindings();
-        }
     }
 
     public class MvxAppCompatActivity<TViewModel> : MvxAppCompatActivity where TViewModel : class, IMvxViewModel
