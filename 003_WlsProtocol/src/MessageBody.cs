@@ -41,12 +41,30 @@ namespace WlsProtocol
             {
                 Type type = field.FieldType;
                 object value = field.GetValue(this);
-                if (type.IsEnum) writer.Write(Convert.ToByte(value));
-                else if (type == typeof(bool)) writer.Write((bool)value);
-                else if (type == typeof(byte)) writer.Write((byte)value);
-                else if (type == typeof(ushort)) writer.Write((ushort)value);
-                else if (type == typeof(float)) writer.Write((float)value);
-                else if (type == typeof(string)) writer.Write((string)value ?? "");
+                if (type.IsEnum)
+                {
+                    writer.Write(Convert.ToByte(value));
+                }
+                else if (type == typeof(bool))
+                {
+                    writer.Write((bool)value);
+                }
+                else if (type == typeof(byte))
+                {
+                    writer.Write((byte)value);
+                }
+                else if (type == typeof(ushort))
+                {
+                    writer.Write((ushort)value);
+                }
+                else if (type == typeof(float))
+                {
+                    writer.Write((float)value);
+                }
+                else if (type == typeof(string))
+                {
+                    writer.Write((string)value ?? "");
+                }
                 else
                 {
                     byte[] bytes = (byte[])value ?? new byte[0];
@@ -76,13 +94,34 @@ namespace WlsProtocol
             {
                 Type type = field.FieldType;
                 object value;
-                if (type.IsEnum) value = Enum.ToObject(type, reader.ReadByte());
-                else if (type == typeof(bool)) value = reader.ReadBoolean();
-                else if (type == typeof(byte)) value = reader.ReadByte();
-                else if (type == typeof(ushort)) value = reader.ReadUInt16();
-                else if (type == typeof(float)) value = reader.ReadSingle();
-                else if (type == typeof(string)) value = reader.ReadString();
-                else value = reader.ReadBytes(reader.ReadInt32());
+                if (type.IsEnum)
+                {
+                    value = Enum.ToObject(type, reader.ReadByte());
+                }
+                else if (type == typeof(bool))
+                {
+                    value = reader.ReadBoolean();
+                }
+                else if (type == typeof(byte))
+                {
+                    value = reader.ReadByte();
+                }
+                else if (type == typeof(ushort))
+                {
+                    value = reader.ReadUInt16();
+                }
+                else if (type == typeof(float))
+                {
+                    value = reader.ReadSingle();
+                }
+                else if (type == typeof(string))
+                {
+                    value = reader.ReadString();
+                }
+                else
+                {
+                    value = reader.ReadBytes(reader.ReadInt32());
+                }
                 field.SetValue(message, value);
             }
             return message;

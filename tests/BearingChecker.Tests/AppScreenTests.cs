@@ -63,6 +63,8 @@ public class AppScreenTests : CoreTest
         Assert.Contains("playButton SquareImageButton picture=pause", screens[3]);
         Assert.Contains("[0] info_title TextView \"Velocity (mm/s)\"", screens[3]);
         Assert.InRange(Value(screens[3], @"\[0\] info_z TextView ""([\d.]+)"""), 15.3, 15.9);
+        Assert.Contains("menu: ActionBar_RightItem \"BearingChecker\" icon=ic_play(", screens[3]);
+        Assert.Contains("menu: ActionBar_RightItem \"BearingChecker\" icon=ic_pause(", screens[4]);
 
         // 24 kHz stereo floats after a 46-byte header: the resampled Z tone of 1 g RMS
         var wav = Regex.Match(screens[4] + screens[5], @"file written: (\S+\.wav)").Groups[1].Value;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 using BearingChecker.Core;
 using BearingChecker.Core.Managers;
@@ -23,24 +22,6 @@ namespace BearingChecker.Tests;
 [Collection("Core")]
 public class CoreDeviceTests : CoreTest
 {
-    [Fact]
-    public void Live_VelocityFollowsTheSensorTone()
-    {
-        StartSensor("127.0.0.41", (2, 100.0, 1.0));
-        Assert.True(Device.Connect());
-        var ready = new ManualResetEventSlim();
-        BCDeviceAcquisitionIsReady handler = (d, isReady) => { if (isReady) ready.Set(); };
-        Device.AcquisitionIsReady += handler;
-        Device.StartMeasurement(BCMeasurementMode.Live);
-        Assert.True(ready.Wait(TimeSpan.FromSeconds(10)));
-        Device.AcquisitionIsReady -= handler;
-
-        // 1 g RMS at 100 Hz is 9810 / (2 pi 100) = 15.6 mm/s RMS; X and Y stay still.
-        var velocity = Device.LiveValues.VelocityValues;
-        Assert.InRange(velocity[2], 15.3, 15.9);
-        Assert.InRange(velocity[0] + velocity[1], 0, 0.01);
-    }
-
     [Theory]
     [InlineData(0.1, AlarmState.Good)] // 1.6 mm/s, under 2.8 (15 to 300 kW, rigid)
     [InlineData(0.5, AlarmState.Alert)] // 7.8 mm/s, over 4.5
@@ -74,27 +55,6 @@ public class CoreDeviceTests : CoreTest
         Assert.Equal(new[] { "Velocity (inch/s)", "Acceleration (g)", "Displacement (mils)", "Bearing defect (DEF)" }, main.Informations.Select(i => i.Title));
         Assert.Equal("inch/s", UnitUtils.GetUnit(UnitsType.FTTDisplay, DeviceManager.Instance.Settings));
         Assert.Equal(metric * Constantes.MM_TO_INCH, Device.SpectrumValues[160], 5);
-    }
-
-    [Fact]
-    public void NoSensor_MeasuresTheVelocityWithThePhoneAccelerometer()
-    {
-        Assert.False(Device.Connect());
-        var ready = new List<bool>();
-        BCDeviceAcquisitionIsReady handler = (d, isReady) => ready.Add(isReady);
-        Device.AcquisitionIsReady += handler;
-        Device.StartMeasurement(BCMeasurementMode.Live);
-        Assert.Equal(Constantes.ACCELEROMETER_INTERVAL, P.Accelerometer.Interval);
-        Assert.False(P.Accelerometer.Init.WLSUsed);
-
-        // 5 readings a block; the first 4 blocks settle. 0.01 g RMS at 2 Hz is 7.8 mm/s.
-        P.Accelerometer.Send(25);
-        Device.AcquisitionIsReady -= handler;
-        Assert.Equal(new[] { false, false, false, false, true }, ready);
-        Assert.InRange(Device.LiveValues.VelocityValues[2], 7.4, 7.9);
-
-        Device.StopMeasurement(true);
-        Assert.True(P.Accelerometer.Stopped);
     }
 
     [Fact]

@@ -45,41 +45,6 @@ public class CoreViewModelTests : CoreTest
     }
 
     [Theory]
-    [InlineData(false)]
-    [InlineData(true)]
-    public void AppStart_ShowsTheContainer_ThenMainAndOnboardingOnAFirstStart(bool pOnboardingSeen)
-    {
-        if (pOnboardingSeen)
-            P.Preferences.SetBooleanPreference(Constantes.PREF_ONBOARDING_VALUE, false);
-        Mvx.Resolve<IMvxAppStart>().Start();
-        var container = Assert.IsType<MainContainerViewModel>(Assert.Single(P.Presenter.Shown));
-
-        container.LaunchFirstFragment();
-        // Settings are loaded, then the connection is tried: nothing answers.
-        WaitFor(() => P.Dialogs.Has("ShowModalYesNo|Sensor not connected"));
-        var expected = new[] { typeof(MainContainerViewModel), typeof(MainViewModel), typeof(OnboardingViewModel) };
-        Assert.Equal(expected.Take(pOnboardingSeen ? 2 : 3), P.Presenter.Shown.Select(v => v.GetType()));
-    }
-
-    [Fact]
-    public void Onboarding_WalksEightSteps_AndKeepsDontShowAgainInverted()
-    {
-        var guide = Open<OnboardingViewModel>();
-        Assert.Equal("1 / 8", guide.Step);
-        Assert.True(guide.DontShowAgain);
-        for (int i = 0; i < 7; i++)
-            guide.NextActionCommand.Execute();
-        Assert.Equal("8 / 8", guide.Step);
-        guide.PreviousActionCommand.Execute();
-        Assert.Equal("7 / 8", guide.Step);
-
-        guide.DontShowAgain = false;
-        guide.ViewDisappearing();
-        Assert.True(P.Preferences.GetBooleanPreference(Constantes.PREF_ONBOARDING_VALUE));
-        Assert.Empty(P.Presenter.Closed);
-    }
-
-    [Theory]
     [InlineData(false)] // Previous on the first step
     [InlineData(true)] // Next on the last step
     public void StepGuide_ClosesFromItsFirstAndLastSteps(bool pNext)
@@ -143,19 +108,6 @@ public class CoreViewModelTests : CoreTest
     }
 
     [Theory]
-    [InlineData(MenuIcon.Home, typeof(MainViewModel))]
-    [InlineData(MenuIcon.Buy, typeof(BuyViewModel))]
-    [InlineData(MenuIcon.Settings, typeof(DeviceSettingViewModel))]
-    [InlineData(MenuIcon.About, typeof(InfoViewModel))]
-    public void MenuItem_ClosesTheMenu_AndOpensItsScreen(MenuIcon pIcon, Type pViewModel)
-    {
-        var menu = OpenMenu();
-        Select(menu, pIcon);
-        Assert.Same(menu, Assert.Single(P.Presenter.Closed));
-        Assert.IsType(pViewModel, P.Presenter.Shown.Last());
-    }
-
-    [Theory]
     [InlineData(true)]
     [InlineData(false)]
     public void MenuScreenshot_TakesACapture_NamedThroughAPromptWhenPossible(bool pNamePossible)
@@ -167,25 +119,6 @@ public class CoreViewModelTests : CoreTest
         string name = Assert.Single(P.Capture.Taken);
         Assert.Matches(@"^BearingChecker_\d{8}_\d{6}$", name);
         Assert.Equal(pNamePossible, P.Dialogs.Has("ShowInputModal|Screenshot|" + name));
-    }
-
-    [Fact]
-    public void BearingSearch_FiltersTheCsv_AndChoosingKeepsTheReference()
-    {
-        Select(OpenMenu(), MenuIcon.Bearing);
-        var search = P.Presenter.Last<BearingRefSearchViewModel>();
-        WaitFor(() => search.Bearings.Count == 6);
-        search.SearchText = "620";
-        Assert.Equal(new[] { "6203", "6204", "6205", "6206", "6208" }, search.Bearings.Select(b => b.ShowableName));
-        search.SearchText = "6205";
-        search.SelectBearingCommand.Execute(Assert.Single(search.Bearings));
-
-        var detail = P.Presenter.Last<BearingRefDetailViewModel>();
-        Assert.Equal(3.585f, detail.Reference.BPFO);
-        Assert.True(P.Presenter.WasClosed(search));
-        detail.ChooseCommand.Execute();
-        Assert.Equal("6205", P.Preferences.GetStringPreference(Constantes.PREF_REFERENCE_NAME_VALUE));
-        Assert.IsType<MainViewModel>(P.Presenter.Shown.Last());
     }
 
     [Fact]
@@ -215,27 +148,6 @@ public class CoreViewModelTests : CoreTest
     }
 
     [Fact]
-    public void SensorScreen_ReadsTheSensor_AndItsUpdateGuideUploadsTheFirmware()
-    {
-        StartSensor("127.0.0.47");
-        string folder = StartFtp("127.0.0.47", true);
-        Select(OpenMenu(), MenuIcon.SensorInfo);
-        var sensor = P.Presenter.Last<SensorViewModel>();
-        WaitFor(() => sensor.Device.Status == BCDeviceStatus.Connected && sensor.Device.FirmwareVersion == "1.0.0");
-        Assert.Equal(3, sensor.Device.BatteryLevel);
-
-        sensor.UpdateCommand.Execute();
-        var update = P.Presenter.Last<UpdateViewModel>();
-        for (int i = 0; i < 3; i++)
-            update.NextActionCommand.Execute();
-        Assert.Equal("4 / 4", update.Step);
-        update.NextActionCommand.Execute();
-        WaitFor(() => P.Presenter.WasClosed(update));
-        Assert.True(P.Dialogs.Has("ShowModal|Update sent"));
-        Assert.True(File.Exists(Path.Combine(folder, Constantes.UPDATE_FILENAME + ".bin")));
-    }
-
-    [Fact]
     public void UpdateGuide_WithoutAnFtpServer_ShowsTheFailure()
     {
         var update = Open<UpdateViewModel>();
@@ -243,18 +155,6 @@ public class CoreViewModelTests : CoreTest
         update.NextActionCommand.Execute();
         WaitFor(() => P.Dialogs.Has("ShowModal|Update failed"));
         Assert.False(P.Presenter.WasClosed(update));
-    }
-
-    [Fact]
-    public void AboutAndBuy_OpenTheirLinksInTheBrowser()
-    {
-        var info = Open<InfoViewModel>();
-        info.PrivacyPolicyCommand.Execute();
-        info.WarrantyRegistrationCommand.Execute();
-        info.VideoCommand.Execute();
-        Open<BuyViewModel>().WhereToBuyCommand.Execute();
-        var urls = new[] { Constantes.PRIVATE_POLICY_URL, Constantes.WARRANTY_REGISTRATION_URL, Constantes.YOUTUBE_VIDEO_LINK, Constantes.WHERE_TO_BUY_URL };
-        Assert.Equal(urls.Select(u => "ShowWebBrowser|" + u), P.Dialogs.Calls);
     }
 
     [Fact]

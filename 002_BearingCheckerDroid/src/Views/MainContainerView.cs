@@ -141,7 +141,7 @@ namespace BearingChecker.Droid.Views
                         var actionBarRightButton = menu.FindItem(Resource.Id.ActionBar_RightItem);
                         // The icon shows the action a tap would take: pause while audio plays,
                         // play otherwise.
-                        int iconId = _audioState == AudioState.Play ? Resource.Drawable.ic_play : Resource.Drawable.ic_pause;
+                        int iconId = _audioState == AudioState.Play ? Resource.Drawable.ic_pause : Resource.Drawable.ic_play;
                         var iconPlay = ContextCompat.GetDrawable(global::Android.App.Application.Context, iconId);
                         iconPlay = DrawableCompat.Wrap(iconPlay);
                         DrawableCompat.SetTint(iconPlay, _isWhiteTint ? Color.White : Color.Black);

@@ -18,7 +18,8 @@ namespace BearingChecker.Core.ViewModels
 			set
 			{
 				Setting.Unit = value;
-				SettingChanged(nameof(Unit));
+				RaisePropertyChanged(() => Unit);
+				SettingChanged();
 			}
 		}
 
@@ -28,7 +29,8 @@ namespace BearingChecker.Core.ViewModels
 			set
 			{
 				Setting.Speed = value;
-				SettingChanged(nameof(Speed));
+				RaisePropertyChanged(() => Speed);
+				SettingChanged();
 			}
 		}
 
@@ -53,7 +55,11 @@ namespace BearingChecker.Core.ViewModels
 			set
 			{
 				Setting.DefaultFactor = value;
-				SettingChanged(nameof(DefaultFactor), nameof(IsFactorNone), nameof(IsFactorStandard), nameof(IsFactorEDF));
+				RaisePropertyChanged(() => DefaultFactor);
+				RaisePropertyChanged(() => IsFactorNone);
+				RaisePropertyChanged(() => IsFactorStandard);
+				RaisePropertyChanged(() => IsFactorEDF);
+				SettingChanged();
 			}
 		}
 
@@ -64,14 +70,14 @@ namespace BearingChecker.Core.ViewModels
 		private void SetPower(PowerType pPower)
 		{
 			Setting.Power = pPower;
-			SettingChanged(nameof(IsLowPower), nameof(IsHighPower));
+			RaisePropertyChanged(() => IsLowPower);
+			RaisePropertyChanged(() => IsHighPower);
+			SettingChanged();
 		}
 
-		private void SettingChanged(params string[] pPropertyNames)
+		private void SettingChanged()
 		{
-			foreach (var name in pPropertyNames)
-				RaisePropertyChanged(name);
-			_ = DeviceManager.Instance.SaveSettings();
+			DeviceManager.Instance.SaveSettings();
 		}
 	}
 }
