@@ -10,7 +10,7 @@ namespace Android.Media
 {
     public enum Stream { Music = 3 }
 
-    public enum ChannelOut { Stereo = 12 }
+    public enum ChannelOut { Mono = 4, Stereo = 12 }
 
     public enum Encoding { PcmFloat = 4 }
 

@@ -66,9 +66,10 @@ public class AppScreenTests : CoreTest
         Assert.Contains("menu: ActionBar_RightItem \"BearingChecker\" icon=ic_play(", screens[3]);
         Assert.Contains("menu: ActionBar_RightItem \"BearingChecker\" icon=ic_pause(", screens[4]);
 
-        // 24 kHz stereo floats after a 46-byte header: the resampled Z tone of 1 g RMS
+        // 48 kHz mono floats after a 46-byte header: the resampled Z tone of 1 g RMS
         var wav = Regex.Match(screens[4] + screens[5], @"file written: (\S+\.wav)").Groups[1].Value;
         var bytes = File.ReadAllBytes(wav);
+        Assert.Equal((1, 48000), (BitConverter.ToInt16(bytes, 22), BitConverter.ToInt32(bytes, 24)));
         var samples = Enumerable.Range(0, (bytes.Length - 46) / 4).Select(i => BitConverter.ToSingle(bytes, 46 + 4 * i)).ToArray();
         Assert.True(samples.Length >= 24000);
         Assert.InRange(Math.Sqrt(samples.Skip(samples.Length / 2).Average(s => s * s)), 0.9, 1.1);

@@ -13,6 +13,7 @@ using BearingChecker.Core.ViewModels;
 using BearingChecker.Core.WlsCore;
 using MvvmCross.Core.Navigation;
 using MvvmCross.Platform;
+using testLibTraitement;
 using Xunit;
 using static BearingChecker.Core.WlsCore.Measurement;
 
@@ -75,6 +76,15 @@ public class CoreDeviceTests : CoreTest
         lock (P.Audio.Buffers) last = P.Audio.Buffers[2];
         Assert.Equal(24000, last.Length);
         Assert.InRange(Math.Sqrt(last.Average(v => v * v)), 0.97, 1.03); // Z alone, 1 g RMS
+    }
+
+    [Fact]
+    public void Resampling_EachInstanceKeepsItsOwnOutputRate()
+    {
+        var at44800 = new SignalResamplingClass(SignalResamplingClass.TeOutputSampling.OutputSampling_44800Hz);
+        var at48000 = new SignalResamplingClass(SignalResamplingClass.TeOutputSampling.OutputSampling_48000Hz);
+        Assert.Equal(22400, at44800.SignalResampling(LibTraitementsCMSTests.Sine(100, 1.0, 25600)).Length);
+        Assert.Equal(24000, at48000.SignalResampling(LibTraitementsCMSTests.Sine(100, 1.0, 25600)).Length);
     }
 
     [Theory]

@@ -196,4 +196,15 @@ public class CoreViewModelTests : CoreTest
         Assert.Equal(25f, Assert.Single(next.Cursors).Frequency);
         Assert.Equal(4, next.BearingFrequencies.Count);
     }
+
+    [Fact]
+    public void ChartLoad_ThatFails_ShowsTheFailure_AndHidesTheOverlay()
+    {
+        P.Preferences.SetIntPreference(Constantes.PREF_RPM_VALUE, 1500);
+        P.Preferences.SetStringPreference(Constantes.PREF_REFERENCE_NAME_VALUE, "6205");
+        P.Files.Resources["bearing_references.csv"] = null; // the reference list can't be read
+        var chart = OpenChart();
+        Assert.True(P.Dialogs.Has("ShowModal|Loading failed|"));
+        Assert.Equal(25f, Assert.Single(chart.Cursors).Frequency);
+    }
 }

@@ -22,7 +22,7 @@ namespace testLibTraitement
 		// -->uint
 		public const int OUTPUT_44800Hz_BLOCK_SIZE = 22400;
 		// -->uint
-		public static int OUTPUT_BLOCK_SIZE;
+		public int OUTPUT_BLOCK_SIZE;
 		
 		/// <summary>
 		/// Each output reads 23 taps spaced 15 (or 14) apart. The highest index used is 14 + 22×15
@@ -204,8 +204,6 @@ namespace testLibTraitement
         // ------------------------------------------------------------------------------------
 		public SignalResamplingClass(SignalResamplingClass.TeOutputSampling eOutputSampling)
 		{
-			// OUTPUT_BLOCK_SIZE is static, so constructing an instance in the other mode changes
-			// the output size of every existing instance.
 			m_eOutputSampling = eOutputSampling;
 			if(m_eOutputSampling == SignalResamplingClass.TeOutputSampling.OutputSampling_48000Hz)
 			{

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace BearingChecker.Droid.AudioBuffer
 {
     /// <summary>
-    /// Keeps at most three pending buffers and writes them to a stereo float AudioTrack in
+    /// Keeps at most three pending buffers and writes them to a mono float AudioTrack in
     /// streaming mode while playback runs.
     /// </summary>
     public class DroidAudioBuffer : IAudioBuffer
@@ -86,10 +86,10 @@ namespace BearingChecker.Droid.AudioBuffer
             // Play reports Stop.
             if ((int)Build.VERSION.SdkInt >= 21)
             {
-                var minBufferSize = AudioTrack.GetMinBufferSize((int)rate, ChannelOut.Stereo, Encoding.PcmFloat);
-                // The buffer size argument is rate times duration, for example 44100 Hz and 0.5 s
-                // give 22050.
-                _track = new AudioTrack(Android.Media.Stream.Music, (int)(rate * duration), ChannelOut.Stereo, Encoding.PcmFloat, minBufferSize, AudioTrackMode.Stream);
+                var minBufferSize = AudioTrack.GetMinBufferSize((int)rate, ChannelOut.Mono, Encoding.PcmFloat);
+                // The buffers hold one channel of samples at the given rate, for example 24000
+                // samples of 48000 Hz for 0.5 s.
+                _track = new AudioTrack(Android.Media.Stream.Music, (int)rate, ChannelOut.Mono, Encoding.PcmFloat, minBufferSize, AudioTrackMode.Stream);
 
                 _track.SetVolume(AudioTrack.MaxVolume);
             }

@@ -86,8 +86,7 @@ namespace BearingChecker.Droid.Views
             base.OnDestroy();
             VM.AnnotationDidChangeEvent -= VM_AnnotationDidChangeEvent;
             VM.MaximumAmplitudeChangeEvent -= VM_MaximumAmplitudeChangeEvent;
-            // The chart is disposed and set to null; ReloadAnnotations checks it with ?. only on
-            // its first access.
+            // The chart is disposed and set to null; redraws posted before this skip a null chart.
             if (_chart != null)
             {
                 _chart.Dispose();
@@ -194,7 +193,9 @@ namespace BearingChecker.Droid.Views
 
         private void ReloadAnnotations(List<BCChartPoint> cursors, List<BCChartPoint> bearingFrequencies)
         {
-            _chart?.Annotations.Clear();
+            if (_chart == null)
+                return;
+            _chart.Annotations.Clear();
             if (cursors != null && cursors.Count > 0)
             {
                 var index = 0;
@@ -264,6 +265,8 @@ namespace BearingChecker.Droid.Views
             Handler handler = new Handler(Looper.MainLooper);
             handler.Post(() =>
             {
+                if (_chart == null)
+                    return;
                 _upperPoint = e.Maximum;
                 _minAxisValue = e.Minimum;
                 ConstructSecondaryAxis(DeviceManager.Instance.Device.Setting.FFTAxis,_minAxisValue,_upperPoint);

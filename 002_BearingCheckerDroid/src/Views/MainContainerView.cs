@@ -84,9 +84,12 @@ namespace BearingChecker.Droid.Views
             base.OnResume();
 
             // Handlers are attached on resume and removed on stop, so the toolbar only reacts
-            // while the screen is visible.
+            // while the screen is visible. A resume without a stop first removes the ones attached.
+            DeviceManager.Instance.Device.StatusChanged -= Device_StatusChanged;
             DeviceManager.Instance.Device.StatusChanged += Device_StatusChanged;
+            Mvx.Resolve<IAudioBuffer>().OnAudioStateChanged -= Handle_OnAudioStateChanged;
             Mvx.Resolve<IAudioBuffer>().OnAudioStateChanged += Handle_OnAudioStateChanged;
+            DeviceManager.Instance.Device.MeasurementModeChanged -= Device_MeasurementModeChanged;
             DeviceManager.Instance.Device.MeasurementModeChanged += Device_MeasurementModeChanged;
 
             DroidPresenter presenter = (DroidPresenter)Mvx.Resolve<IMvxAndroidViewPresenter>();

@@ -113,6 +113,8 @@ namespace BearingChecker.Droid.Views
                 _recordButton.SetImageResource(imageResourceId);
                 _recordView.Visibility = translationValue ? ViewStates.Visible : ViewStates.Gone;
                 _indicatorView.Visibility = translationValue ? ViewStates.Gone : ViewStates.Visible;
+                // The play icon depends on the mode too, so it is worked out again.
+                IsPlayMeasurement = _isPlayMeasurement;
             }
         }
 

@@ -274,16 +274,13 @@ namespace BearingChecker.Core.ViewModels
 		}
 		#endregion
 
-		public override void ViewAppeared()
+		public override async void ViewAppeared()
 		{
 			base.ViewAppeared();
 
-			// Runs loading off the UI thread; chart collections are only changed through
-			// InvokeOnMainThread in LoadDataIfNeeded.
-			Task.Factory.StartNew(async () =>
-			{
-				await OnMessageReceived(null);
-			});
+			// Loading runs on the calling UI thread; only building the points runs on a worker,
+			// so the chart collections are changed on the UI thread.
+			await OnMessageReceived(null);
 		}
 
 		private void ClearChart()
@@ -330,7 +327,7 @@ namespace BearingChecker.Core.ViewModels
 					UpdateCursorLegend();
 				});
 
-				// Raised after the points are queued for the UI, from the loading thread.
+				// Raised after the points are handed to the UI.
 				RaiseMaximumAmplitudeChange(minimumAmplitudeFound,maximumAmplitudeFound);
 			}
 		}
@@ -368,8 +365,16 @@ namespace BearingChecker.Core.ViewModels
 		{
 			if (_needTryLoadData)
 			{
-				await LoadDataIfNeeded();
-				await ShowCursorIfNeeded();
+				try
+				{
+					await LoadDataIfNeeded();
+					await ShowCursorIfNeeded();
+				}
+				catch (Exception e)
+				{
+					// A failed load is shown, and the overlay is still hidden below.
+					Mvx.Resolve<IDialogService>().ShowModal("Loading failed", e.Message);
+				}
 
 				// Taps are only treated as a first cursor once restoring is done.
 				_canSetChartPoint = true;
