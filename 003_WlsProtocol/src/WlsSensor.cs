@@ -51,8 +51,8 @@ namespace WlsProtocol
                 eventStream = new EventStream();
                 dataStream = new DataStream();
 
-                // Streams connect in order: command, then event, then data. Any failure leaves
-                // connected false.
+                // Streams connect in order: command, then event, then data. Any failure closes the
+                // three again and leaves connected false.
                 bool result = commandStream.Connect(hostName);
                 if (result)
                 {
@@ -80,6 +80,12 @@ namespace WlsProtocol
                         }
                     }
                 }
+                if (!result)
+                {
+                    commandStream.Close();
+                    eventStream.Close();
+                    dataStream.Close();
+                }
                 connected = result;
             }
             return connected;
@@ -106,10 +112,10 @@ namespace WlsProtocol
                 if (dataStream != null)
                 {
                     dataStream.Close();
-                    dataStream = null;
                 }
                 dataReceiveThread.Join();
                 dataReceiveThread = null;
+                dataStream = null;
             }
 
             if (eventReceiveThread != null)
@@ -117,10 +123,10 @@ namespace WlsProtocol
                 if (eventStream != null)
                 {
                     eventStream.Close();
-                    eventStream = null;
                 }
                 eventReceiveThread.Join();
                 eventReceiveThread = null;
+                eventStream = null;
             }
         }
 
