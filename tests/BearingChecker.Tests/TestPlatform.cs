@@ -181,7 +181,7 @@ public class Files : IFileManagment
 
     private static string FindAssets(string pDir)
     {
-        var assets = Path.Combine(pDir, "002_BearingCheckerDroid", "src", "Assets");
+        var assets = Path.Combine(pDir, "BearingChecker", "Droid", "Assets");
         return Directory.Exists(assets) ? assets : FindAssets(Path.GetDirectoryName(pDir));
     }
 

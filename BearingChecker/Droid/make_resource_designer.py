@@ -1,12 +1,12 @@
 #!/usr/bin/env python3
-# Builds src/Resources/Resource.designer.cs (the app's R) from src/Resources with Debian's aapt, as
+# Builds Resources/Resource.designer.cs (the app's R) from Resources with Debian's aapt, as
 # the Xamarin build does: file names are lowercased for aapt and keep their case in the C# names.
 # Needs aapt (apt install aapt); the framework attributes come from stubs/Android/framework-res.
 import os, re, shutil, subprocess, tempfile
 
 here = os.path.dirname(os.path.abspath(__file__))
-src = os.path.join(here, "src")
-stubs = os.path.join(here, "..", "stubs", "Android")
+src = here
+stubs = os.path.join(here, "..", "..", "stubs", "Android")
 tmp = tempfile.mkdtemp()
 names = {}
 for folder in os.listdir(os.path.join(src, "Resources")):
