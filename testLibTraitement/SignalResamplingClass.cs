@@ -270,7 +270,7 @@ namespace testLibTraitement
 				{
 					//first interpolation
 					OutputBlock[howFarWeCanGo] = Interpolate15(m_fInterpolationBuffer, 
-					                                           25600 + INTERPOLATION15_FILTER_SIZE,
+					                                           INPUT_BLOCK_SIZE + INTERPOLATION15_FILTER_SIZE,
 					                                           iInputBlockIndex,
 					                                           iInterpolationBlockIndex);
 					//second and third interpolation
@@ -306,7 +306,7 @@ namespace testLibTraitement
 				{
 					//first interpolation
 					OutputBlock[howFarWeCanGo] = Interpolate14(m_fInterpolationBuffer, 
-					                                           25600 + INTERPOLATION14_FILTER_SIZE, 
+					                                           INPUT_BLOCK_SIZE + INTERPOLATION14_FILTER_SIZE, 
 					                                           iInputBlockIndex,
 					                                           iInterpolationBlockIndex);
 					//second and third interpolation

@@ -91,11 +91,11 @@ namespace BearingChecker.Core.ViewModels
 
 		public bool HasBearingSpeed
 		{
-			get { return Mvx.Resolve<IPreferencesService>().GetIntPreference("preferences_rpm_stored_value") != 0; }
+			get { return Mvx.Resolve<IPreferencesService>().GetIntPreference(Constantes.PREF_RPM_VALUE) != 0; }
 		}
 		public bool HasBearingReference
 		{
-			get { return !string.IsNullOrEmpty(Mvx.Resolve<IPreferencesService>().GetStringPreference("preferences_reference_name_value")); }
+			get { return !string.IsNullOrEmpty(Mvx.Resolve<IPreferencesService>().GetStringPreference(Constantes.PREF_REFERENCE_NAME_VALUE)); }
 		}
 
 		public FFTViewModel()
@@ -195,11 +195,11 @@ namespace BearingChecker.Core.ViewModels
 				// 1482 RPM.
 				int cursorValue = (int)(_cursors[0].Frequency * 60);
 
-				Mvx.Resolve<IPreferencesService>().SetIntPreference("preferences_rpm_stored_value", cursorValue);
+				Mvx.Resolve<IPreferencesService>().SetIntPreference(Constantes.PREF_RPM_VALUE, cursorValue);
 
 				if (HasBearingReference) {
 					BearingReference findedBearingReference = null;
-					string refBearingName = Mvx.Resolve<IPreferencesService> ().GetStringPreference ("preferences_reference_name_value");
+					string refBearingName = Mvx.Resolve<IPreferencesService> ().GetStringPreference (Constantes.PREF_REFERENCE_NAME_VALUE);
 					if (refBearingName != null && refBearingName != "") {
 						var bearingsRefList = await BearingRefSearchViewModel.LoadBearingReferenceFromCSV ();
 						foreach (BearingReference bearingRef in bearingsRefList) {
@@ -268,7 +268,7 @@ namespace BearingChecker.Core.ViewModels
 			// while _canSetChartPoint is still false.
 			_hasPointedFirstCursor = Cursors.Count == 0 && _canSetChartPoint;
 			// The view passes a bin index; each bin is 0.625 Hz wide, so bin 40 becomes 25 Hz.
-			Cursors.Add(new BCChartPoint(point * 0.625f, 100));
+			Cursors.Add(new BCChartPoint(point * Constantes.CHART_X_AXIS_RATIO, 100));
 		
 			RaiseAnnotationChange (new List<BCChartPoint> (Cursors), new List<BCChartPoint> (BearingFrequencies));
 		}
@@ -307,7 +307,7 @@ namespace BearingChecker.Core.ViewModels
 						float _value = device.SpectrumValues[i];
 						// Bin i sits at i * 0.625 Hz, the same step used for cursors and legend
 						// lookups.
-						_wPoints.Add(new BCChartPoint(i * 0.625f, _value));
+						_wPoints.Add(new BCChartPoint(i * Constantes.CHART_X_AXIS_RATIO, _value));
 						if(maximumAmplitudeFound < _value)
 							maximumAmplitudeFound = _value;
 
@@ -336,12 +336,12 @@ namespace BearingChecker.Core.ViewModels
 		{
 			if (HasBearingSpeed) {
 				//  Cursor 1:
-				float cursorValue = Mvx.Resolve<IPreferencesService> ().GetIntPreference ("preferences_rpm_stored_value");
+				float cursorValue = Mvx.Resolve<IPreferencesService> ().GetIntPreference (Constantes.PREF_RPM_VALUE);
 				// Stored value is RPM; dividing by 60 gives Hz, then by 0.625 the bin index
 				// DidSelectSignalAction expects.
 				cursorValue /= 60;
 
-				DidSelectSignalAction (cursorValue / 0.625f);
+				DidSelectSignalAction (cursorValue / Constantes.CHART_X_AXIS_RATIO);
 
 				// RPMAction rebuilds the bearing frequencies from the restored cursor.
 				if (HasBearingReference) {
@@ -402,11 +402,11 @@ namespace BearingChecker.Core.ViewModels
 				double amplitude = 0;
 				// Only frequencies below 2000 Hz are looked up; otherwise amplitude stays 0 and
 				// axis Z.
-				if (point < 2000)
+				if (point < Constantes.CHART_X_AXIS_MAXIMUM_VALUE)
 				{
 					// Rounds to the nearest bin: 25.4 Hz / 0.625 = 40.64, giving bin 41. The
 					// Points count check keeps the index in range.
-					int index = (int)((hz / 0.625) + 0.5);
+					int index = (int)((hz / Constantes.CHART_X_AXIS_RATIO) + 0.5);
 					if (Points.Count > index)
 					{
 						amplitude = Points[index].Amplitude;
@@ -438,9 +438,9 @@ namespace BearingChecker.Core.ViewModels
 				int point = (int)hz;
 				Axis axi = Axis.Z;
 				double amplitude = 0;
-				if (point < 2000)
+				if (point < Constantes.CHART_X_AXIS_MAXIMUM_VALUE)
 				{
-					int index = (int)((hz / 0.625) + 0.5);
+					int index = (int)((hz / Constantes.CHART_X_AXIS_RATIO) + 0.5);
 					if (Points.Count > index)
 					{
 						amplitude = Points[index].Amplitude;
@@ -514,7 +514,7 @@ namespace BearingChecker.Core.ViewModels
                 minimum = 0.01f;
 
                 if (DeviceManager.Instance.Settings.Unit == UnitType.Imperial)
-                    minimum *= 0.03937008f;
+                    minimum *= Constantes.MM_TO_INCH;
 
                 // Keeps the floor below the maximum for very low signals, at one hundredth of the
                 // peak.

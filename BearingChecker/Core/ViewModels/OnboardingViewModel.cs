@@ -35,7 +35,7 @@ namespace BearingChecker.Core.ViewModels
 
 			// The preference stores "show onboarding", so the checkbox is its inverse. When unset
 			// it defaults to false, which checks the box.
-			DontShowAgain = !Mvx.Resolve<IPreferencesService>().GetBooleanPreference("preferences_onboarding_value", false);
+			DontShowAgain = !Mvx.Resolve<IPreferencesService>().GetBooleanPreference(Constantes.PREF_ONBOARDING_VALUE, false);
 		}
 
 		public override void ViewDisappearing()
@@ -43,7 +43,7 @@ namespace BearingChecker.Core.ViewModels
 			base.ViewDisappearing();
 
 			// Saved when the view goes away, whichever way the guide is closed.
-			Mvx.Resolve<IPreferencesService>().SetBooleanPreference("preferences_onboarding_value", !DontShowAgain);
+			Mvx.Resolve<IPreferencesService>().SetBooleanPreference(Constantes.PREF_ONBOARDING_VALUE, !DontShowAgain);
 		}
 
 	}

@@ -567,16 +567,16 @@ namespace BearingChecker.Core.WlsCore
             if (!m_setting.WLSUsed)
             {
                 m_NumValues.IsReady = false;
-                var tempBuffer = new float[5];
+                var tempBuffer = new float[Constantes.NB_BLOCK_ACCELEROMETER_INTERVAL];
 
                 if (m_setting.TriaxisMode)
                 {
-                    for (var i = 0; i < 5; i++)
+                    for (var i = 0; i < Constantes.NB_BLOCK_ACCELEROMETER_INTERVAL; i++)
                     {
                         tempBuffer[i] = samples[0, i];
                     }
                     m_NumValues.VelocityValues[0] = TraitementsCMSVx.VelocityInternalAccelerometer(tempBuffer, ref bDataAvailable);
-                    for (var i = 0; i < 5; i++)
+                    for (var i = 0; i < Constantes.NB_BLOCK_ACCELEROMETER_INTERVAL; i++)
                     {
                         tempBuffer[i] = samples[1, i];
                     }
@@ -588,7 +588,7 @@ namespace BearingChecker.Core.WlsCore
                     m_NumValues.VelocityValues[1] = 0;
                 }
 
-                for (var i = 0; i < 5; i++)
+                for (var i = 0; i < Constantes.NB_BLOCK_ACCELEROMETER_INTERVAL; i++)
                 {
                     tempBuffer[i] = samples[2, i];
                 }

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
+using BearingChecker.Core;
 using BearingChecker.Core.Managers;
 using BearingChecker.Core.Models;
 using BearingChecker.Core.Services;
@@ -126,10 +127,10 @@ namespace BearingChecker.Droid.Views
 
             // Primary - Frequency (Hz)
             var pAxisFrequency = new NumericalAxis();
-            pAxisFrequency.Minimum = 0;
+            pAxisFrequency.Minimum = Constantes.CHART_X_AXIS_MINIMUM_VALUE;
             // Fixed frequency range from 0 to 2100 Hz, with a tick every 200 Hz.
             pAxisFrequency.Maximum = 2100;
-            pAxisFrequency.Interval = 200;
+            pAxisFrequency.Interval = Constantes.CHART_X_AXIS_STEP_VALUE;
             pAxisFrequency.Title.Text = "Hz";
             _chart.PrimaryAxis = pAxisFrequency;
 
