@@ -23,7 +23,6 @@ namespace LibTraitementsCMS {
 		public TrBearingFactor ()
 		{
 			fRms_Ecr_Carre = 0.0f;
-			fRms_Ecr_Carre = 0.0f;
 			fRms_Fc_carre = 0.0f;
 			fVcMax = 0.0f;
 			fRms_Ecr = 0.0f;
@@ -129,10 +128,10 @@ namespace LibTraitementsCMS {
 
 			m_fVSat = 0.395928f;
 
-			float temps_seuil_erreur_filtree = (float)(0.0022842f);
-			float T_arret_max = (float)(0.5f);
-			float gain_TempsDouxAlti = (float)(25.0f / 1000.0f);
-			float facteur_echantillonnage_max = (float)100.0f * 1024.0f;
+			float temps_seuil_erreur_filtree = 0.0022842f;
+			float T_arret_max = 0.5f;
+			float gain_TempsDouxAlti = 25.0f / 1000.0f;
+			float facteur_echantillonnage_max = 100.0f * 1024.0f;
 
 			fDefRoulCstTpsMoy = 4800;
 			// Smoothing gain 1 / (102400 × 0.025) = 1/2560, about 0.00039 per sample.
@@ -173,7 +172,7 @@ namespace LibTraitementsCMS {
 			if (fSamples.Length != BLOCK_SIZE) 
 				return 0.0f;
 
-			float facteur_cretes = (float)(0.93f);
+			float facteur_cretes = 0.93f;
 			float fBearingFactorTimeConstant;
 			float[] fInputSamples1024 = new float[BLOCK_SIZE];
 			for (int i = 0; i < fSamples.Length; i++) {

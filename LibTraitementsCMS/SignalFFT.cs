@@ -136,8 +136,7 @@ namespace LibTraitementsCMS
 				m_dPowerSpectrumCumul[j] /=NB_SPECTRA_AVERAGE;
 			}
             // --
-			Single [] fSpectrum;
-			fSpectrum = AmplitudeSpectrum(m_dPowerSpectrumCumul, nsp);
+			Single [] fSpectrum = AmplitudeSpectrum(m_dPowerSpectrumCumul, nsp);
             // --
 			fSpectrum = IntegrateSpectrum(fSpectrum, nsp);
 			
@@ -148,9 +147,7 @@ namespace LibTraitementsCMS
 		                                  int m, int nsp) 
 		{
 			FFTLibrary.Complex.FFT(+1,m, dSamples, dImaginarySamples );
-			Double[] powerSpectrum = new Double[nsp];
-			powerSpectrum = PowerSpectrum(dSamples, dImaginarySamples, nsp);
-			return powerSpectrum;
+			return PowerSpectrum(dSamples, dImaginarySamples, nsp);
 		}
 		
 		/// <summary>
@@ -192,9 +189,7 @@ namespace LibTraitementsCMS
 		                      int m, int nsp) 
 		{
 			FFTLibrary.Complex.FFT(+1,m, dSamples, dImaginarySamples );
-			Double[] powerSpectrum = new Double[nsp];
-			powerSpectrum = PowerSpectrum(dSamples, dImaginarySamples, nsp);
-			return powerSpectrum;
+			return PowerSpectrum(dSamples, dImaginarySamples, nsp);
 		}
 		/// <summary>
 		/// One-sided power: the factor 2 folds the negative-frequency half into the positive bins.

@@ -310,10 +310,6 @@ namespace BearingChecker.Core.WlsCore
             // for null.
             if (m_bufferSpectrumVz.Count == NB_BLOCK_SPECTRUM * BLOCK_SIZE)
             {
-                var tempBufferX = new float[SPECTRUM_SIZE];
-                var tempBufferY = new float[SPECTRUM_SIZE];
-                var tempBufferZ = new float[SPECTRUM_SIZE];
-
                 var fft1 = new SignalFFT();
                 var fft2 = new SignalFFT();
                 var fft3 = new SignalFFT();
@@ -322,10 +318,9 @@ namespace BearingChecker.Core.WlsCore
                 recValues.SpectrumValues = new float[SPECTRUM_SIZE];
                 recValues.ValueAxis = new Axis[SPECTRUM_SIZE];
 
-                // The FFT result arrays replace the preallocated ones.
-                tempBufferX = fft1.SignalFFTSpectrum(m_bufferSpectrumVx.ToArray());
-                tempBufferY = fft2.SignalFFTSpectrum(m_bufferSpectrumVy.ToArray());
-                tempBufferZ = fft3.SignalFFTSpectrum(m_bufferSpectrumVz.ToArray());
+                var tempBufferX = fft1.SignalFFTSpectrum(m_bufferSpectrumVx.ToArray());
+                var tempBufferY = fft2.SignalFFTSpectrum(m_bufferSpectrumVy.ToArray());
+                var tempBufferZ = fft3.SignalFFTSpectrum(m_bufferSpectrumVz.ToArray());
                 // All three sliding buffers are emptied after each spectrum. The next spectrum
                 // then needs another 20 full blocks, so consecutive spectra never share samples.
                 m_bufferSpectrumVx.RemoveRange(0, m_bufferSpectrumVx.Count);

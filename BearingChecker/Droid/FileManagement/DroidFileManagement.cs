@@ -16,7 +16,7 @@ namespace BearingChecker.Droid.FileManagement
     {
         public async Task<bool> FileExists(string pExtension, string pPath)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 string myDocument = GetFolderPath(SpecialFolder.Personal);
                 // The name is built as "path.extension", so callers pass the extension without a
@@ -24,13 +24,11 @@ namespace BearingChecker.Droid.FileManagement
                 string path = IOPath.Combine(myDocument, $"{pPath}.{pExtension}");
                 return System.IO.File.Exists(path);
             });
-
-            return result;
         }
 
         public async Task<byte[]> GetBytesOfResource(string pExtension, string pPath)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 // Needs a live top activity from MvvmCross; asset reads fail when no activity is
                 // in the foreground.
@@ -46,25 +44,21 @@ namespace BearingChecker.Droid.FileManagement
                     }
                 }
             });
-
-            return result;
         }
 
         public async Task<string> GetContentOfFile(string pExtension, string pPath)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 string myDocument = GetFolderPath(SpecialFolder.Personal);
                 string path = IOPath.Combine(myDocument, $"{pPath}.{pExtension}");
                 return System.IO.File.ReadAllText(path);
             });
-
-            return result;
         }
 
         public async Task<string> GetContentOfResource(string pExtension, string pPath)
         {
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 var assets = GetTopActivity().Assets;
                 using (var sr = new System.IO.StreamReader(assets.Open($"{pPath}.{pExtension}")))
@@ -72,8 +66,6 @@ namespace BearingChecker.Droid.FileManagement
                     return sr.ReadToEnd();
                 }
             });
-
-            return result;
         }
 
         public async Task WriteFile(string pExtension, string pPath, string pContent)

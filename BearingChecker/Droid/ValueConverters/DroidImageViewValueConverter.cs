@@ -85,9 +85,7 @@ namespace BearingChecker.Droid.ValueConverters
         {
             BitmapFactory.Options options = new BitmapFactory.Options();
             options.InJustDecodeBounds = true;
-            Bitmap bitmap = BitmapFactory.DecodeFile(pPath, options);
-            int imageHeight = options.OutHeight;
-            int imageWidth = options.OutWidth;
+            BitmapFactory.DecodeFile(pPath, options);
 
             return options;
         }

@@ -71,8 +71,7 @@ namespace BearingChecker.Droid.Views
         public override void OnViewCreated(View view, Bundle savedInstanceState)
         {
             base.OnViewCreated(view, savedInstanceState);
-            var pServiceDialog = Mvx.Resolve<IDialogService>();
-            DroidDialogService dialog = pServiceDialog as DroidDialogService;
+            var dialog = Mvx.Resolve<IDialogService>() as DroidDialogService;
             if (dialog != null)
             {
                 // The dialog service shows its overlay on the current activity.
@@ -211,19 +210,18 @@ namespace BearingChecker.Droid.Views
                     verticalAnnotation.X2 = scaledPosition;
                     verticalAnnotation.Y2 = _upperPoint;
                     verticalAnnotation.StrokeColor = ColorUtils.BCColorToDroidColor(FFTViewModel.GREEN_COLOR);
-                    var lineAnnotation = verticalAnnotation;
 
                     // The temporary cursor is the single cursor once the first has been placed, or
                     // the second in the list; it is drawn dashed.
                     var isTempCursor = (VM._hasPointedFirstCursor && cursors.Count == 1) || index == 1;
                     if (isTempCursor)
                     {
-                        lineAnnotation.StrokeColor = ColorUtils.BCColorToDroidColor(FFTViewModel.CURSOR_TEMP_COLOR);
+                        verticalAnnotation.StrokeColor = ColorUtils.BCColorToDroidColor(FFTViewModel.CURSOR_TEMP_COLOR);
                         float[] dashWidths = { 2, 3 };
                         DashPathEffect dashEffect = new DashPathEffect(dashWidths, 3);
-                        lineAnnotation.StrokeDashArray = dashEffect;
+                        verticalAnnotation.StrokeDashArray = dashEffect;
                     }
-                    _chart.Annotations.Add(lineAnnotation);
+                    _chart.Annotations.Add(verticalAnnotation);
                     index++;
                 }
             }
