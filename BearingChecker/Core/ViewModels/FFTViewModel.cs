@@ -213,8 +213,8 @@ namespace BearingChecker.Core.ViewModels
 						// Bearing factors are multiples of shaft speed, so each is scaled by RPM /
 						// 60. Example: BPFO 3.5 at 1482 RPM gives about 86.45 Hz. Order of the
 						// four Add calls must match the legend handler.
-						float bifi = findedBearingReference.BPFI * cursorValue / 60f ;
-						BearingFrequencies.Add (new BCChartPoint (bifi, 100));
+						float bpfi = findedBearingReference.BPFI * cursorValue / 60f ;
+						BearingFrequencies.Add (new BCChartPoint (bpfi, 100));
 						float bpfo = findedBearingReference.BPFO * cursorValue / 60f ;
 						BearingFrequencies.Add (new BCChartPoint (bpfo, 100));
 						float ftf = findedBearingReference.FTF * cursorValue / 60f ;

@@ -8,7 +8,7 @@ namespace BearingChecker.Droid.ValueConverters
 {
     /// <summary>
     /// Maps each menu entry to its drawable. Unknown values fall back to the antenna icon, the same
-    /// one as MENU_BLE.
+    /// one as SensorInfo.
     /// </summary>
     public class DroidMenuIconValueConverter : MvxValueConverter<MenuIcon, int>
     {

@@ -123,20 +123,18 @@ namespace BearingChecker.Droid.Views
             if (vm != null)
             {
                 // The two unit systems use the same threshold, 300 kW beside 402 hp.
-                var minPowerText = vm.Setting.Unit == UnitType.Metric ? "> 300 kW" : "> 402 hp";
+                var maxPowerText = vm.Setting.Unit == UnitType.Metric ? "> 300 kW" : "> 402 hp";
 
-                var maxPowerText = vm.Setting.Unit == UnitType.Metric ? "< 300 kW" : "< 402 hp";
+                var minPowerText = vm.Setting.Unit == UnitType.Metric ? "< 300 kW" : "< 402 hp";
 
-                // minPowerButton is given the "<" text and maxPowerButton the ">" text, so each
-                // variable holds the opposite caption to its name.
-                minPowerButton.TextOn = maxPowerText;
-                minPowerButton.TextOff = maxPowerText;
+                minPowerButton.TextOn = minPowerText;
+                minPowerButton.TextOff = minPowerText;
                 // Checked is assigned its own value so the new TextOn or TextOff is shown without
                 // changing the state.
                 minPowerButton.Checked = minPowerButton.Checked;
 
-                maxPowerButton.TextOn = minPowerText;
-                maxPowerButton.TextOff = minPowerText;
+                maxPowerButton.TextOn = maxPowerText;
+                maxPowerButton.TextOff = maxPowerText;
                 maxPowerButton.Checked = maxPowerButton.Checked;
             }
         }

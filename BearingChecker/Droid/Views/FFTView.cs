@@ -30,7 +30,7 @@ namespace BearingChecker.Droid.Views
         /// The series label; selection only reaches the view model from the series labelled with
         /// this key.
         /// </summary>
-        public static readonly string SerialSerieKey = "Signal";
+        public static readonly string SignalSerieKey = "Signal";
         public static readonly string CursorSerieKey = "Cursor_{0}";
         public static readonly string BearingFrequenciesSerieKey = "BearingFrequencies_{0}";
         private  RelativeLayout _chartContainer;
@@ -117,7 +117,7 @@ namespace BearingChecker.Droid.Views
                 {
                     var key = e.P1.SelectedSeries.Label;
                     var signalNearestValueIndex = e.P1.SelectedDataPointIndex;
-                    if (key == SerialSerieKey)
+                    if (key == SignalSerieKey)
                     {
                         VM.DidSelectSignalPoint.Execute(signalNearestValueIndex);
                     }
@@ -150,7 +150,7 @@ namespace BearingChecker.Droid.Views
             var lineSerie = new AreaSeries();
             lineSerie.StrokeWidth = 2;
             lineSerie.StrokeColor = ColorUtils.BCColorToDroidColor(DroidConstantes.ORANGE_COLOR);
-            lineSerie.Label = SerialSerieKey;
+            lineSerie.Label = SignalSerieKey;
             lineSerie.DataPointSelectionEnabled = true;
             lineSerie.Color = ColorUtils.BCColorToDroidColor(DroidConstantes.ORANGE_LIGHT_COLOR);
 

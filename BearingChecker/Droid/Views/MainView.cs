@@ -100,19 +100,19 @@ namespace BearingChecker.Droid.Views
                 // Defaults describe live mode: record icon, single-measure panel hidden, indicator
                 // row shown.
                 var imageResourceId = Resource.Drawable.record;
-                var translationValue = false;
+                var isRecordMode = false;
                 _measurementMode = value;
                 // Single mode swaps the record icon for a back icon and shows the single-measure
                 // panel in place of the indicators, so the two views are never visible together.
                 if (value == BCMeasurementMode.Record)
                 {
                     imageResourceId = Resource.Drawable.back;
-                    translationValue = true;
+                    isRecordMode = true;
                 }
 
                 _recordButton.SetImageResource(imageResourceId);
-                _recordView.Visibility = translationValue ? ViewStates.Visible : ViewStates.Gone;
-                _indicatorView.Visibility = translationValue ? ViewStates.Gone : ViewStates.Visible;
+                _recordView.Visibility = isRecordMode ? ViewStates.Visible : ViewStates.Gone;
+                _indicatorView.Visibility = isRecordMode ? ViewStates.Gone : ViewStates.Visible;
                 // The play icon depends on the mode too, so it is worked out again.
                 IsPlayMeasurement = _isPlayMeasurement;
             }

@@ -54,15 +54,15 @@ namespace BearingChecker.Droid.Views
             // conversion to pixels.
             int itemHeight = 56;
             var res = Context.Resources;
-            var currentHeight = view.LayoutParameters;
+            var layoutParameters = view.LayoutParameters;
             if (res.GetBoolean(Resource.Boolean.isTablet))
             {
                 var theDp = (float)(itemHeight * 1.5);
-                currentHeight.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, theDp, res.DisplayMetrics);
+                layoutParameters.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, theDp, res.DisplayMetrics);
             }
             else
             {
-                currentHeight.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, itemHeight, res.DisplayMetrics);
+                layoutParameters.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, itemHeight, res.DisplayMetrics);
             }
 
             // Highlighting only happens when the view model is a MenuViewModel; otherwise the row
@@ -105,15 +105,15 @@ namespace BearingChecker.Droid.Views
 
             int itemHeight = 64;
             var res = cxt.Resources;
-            var currentHeight = itemView.LayoutParameters;
+            var layoutParameters = itemView.LayoutParameters;
             if (res.GetBoolean(Resource.Boolean.isTablet))
             {
                 var theDp = (float)(itemHeight * 1.5);
-                currentHeight.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, theDp, res.DisplayMetrics);
+                layoutParameters.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, theDp, res.DisplayMetrics);
             }
             else
             {
-                currentHeight.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, itemHeight, res.DisplayMetrics);
+                layoutParameters.Height = (int)TypedValue.ApplyDimension(ComplexUnitType.Dip, itemHeight, res.DisplayMetrics);
             }
         }
 
