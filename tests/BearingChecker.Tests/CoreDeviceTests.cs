@@ -19,7 +19,7 @@ using static BearingChecker.Core.WlsCore.Measurement;
 
 namespace BearingChecker.Tests;
 
-// Issue 4: the device layer on the sensor stand-in, the phone accelerometer and an FTP server.
+// The device layer on the sensor stand-in, the phone accelerometer and an FTP server.
 [Collection("Core")]
 public class CoreDeviceTests : CoreTest
 {

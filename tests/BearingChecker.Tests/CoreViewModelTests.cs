@@ -15,7 +15,7 @@ using static BearingChecker.Core.WlsCore.Measurement;
 
 namespace BearingChecker.Tests;
 
-// Issue 5: the view models, from the app start through the screens, on the test platform.
+// The view models, from the app start through the screens, on the test platform.
 [Collection("Core")]
 public class CoreViewModelTests : CoreTest
 {
