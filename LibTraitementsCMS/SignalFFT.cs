@@ -64,13 +64,13 @@ namespace LibTraitementsCMS
 		public SignalFFT() 
 		{
 		    // building hanning windows
-			Double Coeff = ( Math.PI * 2.0 ) / (Double)SIZE_FFT_BUFFER;
+			Double Coeff = ( Math.PI * 2.0 ) / SIZE_FFT_BUFFER;
 			for ( Int32 i = 0; i < SIZE_FFT_BUFFER; i++ )
 			{
 				// The half-sample offset makes the window symmetric and nonzero at both ends.
 				// Without the usual 0.5 factor its mean is 1, so windowing keeps the average
 				// amplitude.
-				m_dWindowHanning[i] = (1.0 - Math.Cos(Coeff * ( 0.5 + (Double)i )));
+				m_dWindowHanning[i] = (1.0 - Math.Cos(Coeff * ( 0.5 + i )));
 			}			
 		}
 		
